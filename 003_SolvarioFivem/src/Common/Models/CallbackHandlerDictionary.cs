@@ -1,0 +1,26 @@
+using System.Collections.Generic;
+
+namespace Solvario.Fivem.Common.Models
+{
+    public class CallbackHandlerDictionary : Dictionary<string, CallbackHandlerEntry>
+    {
+        public new CallbackHandlerEntry this[string key]
+        {
+            get
+            {
+                key = key.ToLower();
+                if (ContainsKey(key))
+                {
+                    return base[key];
+                }
+
+                CallbackHandlerEntry handlerEntry = new CallbackHandlerEntry();
+                Add(key, handlerEntry);
+                return handlerEntry;
+            }
+            set
+            {
+            }
+        }
+    }
+}

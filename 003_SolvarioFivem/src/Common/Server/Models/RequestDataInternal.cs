@@ -1,0 +1,13 @@
+namespace Solvario.Fivem.Common.Server.Models
+{
+    public struct RequestDataInternal
+    {
+        public string url;
+
+        public string data;
+
+        public string method;
+
+        public dynamic headers;
+    }
+}

@@ -1,0 +1,8 @@
+namespace Solvario.Fivem.Framework.Models
+{
+    public enum PatrolLogType
+    {
+        Production,
+        Development
+    }
+}

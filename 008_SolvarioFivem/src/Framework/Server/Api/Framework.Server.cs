@@ -1,0 +1,121 @@
+using Solvario.Fivem.Framework.Common;
+using Newtonsoft.Json;
+using System;
+using System.Collections.Generic;
+using CitizenFX.Core;
+using Solvario.Fivem.Common;
+using Solvario.Fivem.Framework.Server.Api;
+using System.Threading.Tasks;
+using static CitizenFX.Core.Native.API;
+using CitizenFX.Core.Native;
+using Solvario.Fivem.Framework.Models;
+using Solvario.Fivem.Common.Server.Models;
+using Solvario.Fivem.Common.Server;
+
+namespace Solvario.Fivem.Framework.Server.Api
+{
+    /// <summary>
+    /// Each call sends one request through ApiClient and swallows every exception, so callers see
+    /// failure only as null or as nothing happening.
+    /// </summary>
+    public static class EconomyService
+    {
+        public static async Task<ICollection<BankAccount>> GetBankAccountsForCharacter(int characterId)
+        {
+            try
+            {
+                // The id is appended as text, so the backend decides what an unknown or negative
+                // id returns.
+                string text = await ApiClient.PerformAsync("economy/getCharactersAccounts/" + characterId, "GET");
+                ICollection<BankAccount> result = Json.Parse<ICollection<BankAccount>>(text);
+                return result;
+            }
+            catch
+            {
+                // Null here means the request or the parse failed. It is distinct from an empty
+                // collection returned by the backend.
+                return null;
+            }
+        }
+
+        public static async Task<BankAccount> CreateBankAccount(string json)
+        {
+            try
+            {
+                string text = await ApiClient.PerformAsync("economy/account/create", "POST", json);
+                BankAccount result = Json.Parse<BankAccount>(text);
+                return result;
+            }
+            catch
+            {
+                return null;
+            }
+        }
+
+        public static async Task<BankAccount> UpdateBankAccount(int accountId, string json)
+        {
+            try
+            {
+                string text = await ApiClient.PerformAsync($"economy/account/update/{accountId}", "PUT", json);
+                BankAccount result = Json.Parse<BankAccount>(text);
+                return result;
+            }
+            catch
+            {
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// A failed delete is silent, so callers cannot tell it apart from a successful one.
+        /// </summary>
+        public static async Task DeleteBankAccount(int accountId)
+        {
+            try
+            {
+                await ApiClient.PerformAsync($"economy/account/delete/{accountId}", "DELETE");
+            }
+            catch
+            {
+            }
+        }
+
+        /// <summary>
+        /// The modifier is signed and goes in the URL path. The reply body must be a bare number,
+        /// and the method returns it as the new balance.
+        /// </summary>
+        public static async Task<double?> ModifyAccountBalance(int accountId, double modifier)
+        {
+            try
+            {
+                // double.Parse uses the current culture, so a reply such as "12.5" can fail to
+                // parse under a culture whose decimal separator is a comma. That failure is
+                // returned as null.
+                double result = double.Parse(await ApiClient.PerformAsync($"economy/account/modifyBalance/{accountId}/{modifier}", "PUT"));
+                return result;
+            }
+            catch
+            {
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// The modifier goes into the path through the current culture's formatting. For example,
+        /// 2.5 may appear as "2,5" in the URL under some cultures.
+        /// </summary>
+        public static async Task<double?> UpdateCharacterCash(int characterId, double modifier)
+        {
+            try
+            {
+                string text = await ApiClient.PerformAsync($"economy/cash/update/{characterId}/{modifier}", "PUT");
+                double value = double.Parse(text);
+                return value;
+            }
+            catch
+            {
+                return null;
+            }
+        }
+    }
+}
