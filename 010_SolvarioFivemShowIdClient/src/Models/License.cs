@@ -37,8 +37,7 @@ namespace Solvario.Fivem.ShowId.Client.Models
 			DisplayId = license.DisplayId;
 			LicenseType = type;
 
-			// These always overwrite the Class and Endorsements defaults, with null if the extras
-			// leave them unset.
+			// The extras of the license type give the Class and Endorsements.
 			Class = licenseExtras.Class;
 			Endorsements = licenseExtras.Endorsements;
 		}

@@ -180,7 +180,7 @@ namespace Solvario.Fivem.Framework.Government.Client
 
                 Action<string> callback = (string json) =>
                 {
-                    var responseVehicle = Json.Parse<Vehicle>(json);
+                    var responseVehicle = Json.Parse<Models.Vehicle>(json);
 
                     // A null parse is taken to mean a duplicate plate; any other server failure
                     // shows the same text.
@@ -265,7 +265,7 @@ namespace Solvario.Fivem.Framework.Government.Client
 
             Action<string> callback = (string json) =>
             {
-                var responseVehicle = Json.Parse<Vehicle>(json);
+                var responseVehicle = Json.Parse<Models.Vehicle>(json);
 
                 if (responseVehicle == null)
                 {
@@ -341,7 +341,7 @@ namespace Solvario.Fivem.Framework.Government.Client
 
             Action<string> callback = (string json) =>
             {
-                var responseVehicle = Json.Parse<Vehicle>(json);
+                var responseVehicle = Json.Parse<Models.Vehicle>(json);
 
                 if (responseVehicle == null)
                 {

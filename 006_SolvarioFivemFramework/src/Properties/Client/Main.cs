@@ -34,15 +34,15 @@ namespace Solvario.Fivem.Framework.Properties.Client
         internal readonly string CURRENT_INSTANCE_DECOR = "currentinstance";
         internal List<int> _invitedPlayers = new List<int>();
 
-        internal Models.User _currentUser = null;
-        internal Models.Character _currentCharacter = null;
-        internal Models.CharacterProperty _currentCharacterProperty = null;
-        internal List<Models.CharacterProperty> _characterProperties = new List<Models.CharacterProperty>();
+        internal Framework.Models.User _currentUser = null;
+        internal Framework.Models.Character _currentCharacter = null;
+        internal Framework.Models.CharacterProperty _currentCharacterProperty = null;
+        internal List<Framework.Models.CharacterProperty> _characterProperties = new List<Framework.Models.CharacterProperty>();
 
         internal MenuAPI.Menu _currentMenu = null;
-        internal Models.PropertyAddress _nearestAddress = null;
-        internal ICollection<Models.Property> _properties = new List<Models.Property>();
-        internal ICollection<Models.PropertyAddress> _addresses = new List<Models.PropertyAddress>();
+        internal Framework.Models.PropertyAddress _nearestAddress = null;
+        internal ICollection<Framework.Models.Property> _properties = new List<Framework.Models.Property>();
+        internal ICollection<Framework.Models.PropertyAddress> _addresses = new List<Framework.Models.PropertyAddress>();
         internal Dictionary<int, Blip> _propertyBlips = new Dictionary<int, Blip>();
 
         ////////////////////////////////////////////////////////////////
@@ -310,13 +310,13 @@ namespace Solvario.Fivem.Framework.Properties.Client
         [EventHandler("PD:Framework:UserChanged")]
         internal void OnUserChanged(string json)
         {
-            _currentUser = Common.Json.Parse<Models.User>(json);
+            _currentUser = Fivem.Common.Json.Parse<Framework.Models.User>(json);
         }
 
         [EventHandler("PD:Framework:CharacterChanged")]
         internal void OnCharacterChanged(string json)
         {
-            _currentCharacter = Common.Json.Parse<Models.Character>(json);
+            _currentCharacter = Fivem.Common.Json.Parse<Framework.Models.Character>(json);
             // Owned properties are per character, so they are fetched again on every character
             // switch; blips are refreshed in the callback.
             LoadCharacterProperties();
@@ -325,7 +325,7 @@ namespace Solvario.Fivem.Framework.Properties.Client
         [EventHandler("PD:Client:Properties:EnterProperty")]
         internal void OnEnterProperty(string ownershipJson)
         {
-            var charProp = Common.Json.Parse<Models.CharacterProperty>(ownershipJson);
+            var charProp = Fivem.Common.Json.Parse<Framework.Models.CharacterProperty>(ownershipJson);
 
 
             if (charProp == null)
@@ -525,7 +525,7 @@ namespace Solvario.Fivem.Framework.Properties.Client
                     {
                         // Blips are updated only when the server sends non-empty data; parse
                         // failures keep the previous list.
-                        _characterProperties = Common.Json.Parse<List<Models.CharacterProperty>>(propertiesJson);
+                        _characterProperties = Fivem.Common.Json.Parse<List<Framework.Models.CharacterProperty>>(propertiesJson);
                         UpdateBlips();
                     }
                 }
@@ -543,7 +543,7 @@ namespace Solvario.Fivem.Framework.Properties.Client
                     {
                         // DrawItemsTick waits on this collection being non-empty; until the
                         // callback fills it, no markers or blips appear.
-                        _addresses = Common.Json.Parse<ICollection<Models.PropertyAddress>>(addressesJson);
+                        _addresses = Fivem.Common.Json.Parse<ICollection<Framework.Models.PropertyAddress>>(addressesJson);
                     }
                 }
                 catch { }
@@ -555,7 +555,7 @@ namespace Solvario.Fivem.Framework.Properties.Client
                 {
                     if (!string.IsNullOrEmpty(propertiesJson))
                     {
-                        _properties = Common.Json.Parse<ICollection<Models.Property>>(propertiesJson);
+                        _properties = Fivem.Common.Json.Parse<ICollection<Framework.Models.Property>>(propertiesJson);
                     }
                 }
                 catch { }
@@ -602,7 +602,7 @@ namespace Solvario.Fivem.Framework.Properties.Client
             }
         }
 
-        internal void PreviewProperty(Models.Property property)
+        internal void PreviewProperty(Framework.Models.Property property)
         {
             if (property.Coordinate == null)
             {
@@ -617,7 +617,7 @@ namespace Solvario.Fivem.Framework.Properties.Client
             _isPreviewingProperty = true;
 
             // Create a fake CharacterProperty for preview
-            var previewCharProperty = new Models.CharacterProperty
+            var previewCharProperty = new Framework.Models.CharacterProperty
             {
                 Property = property,
                 CharacterPropertyId = -1
@@ -626,7 +626,7 @@ namespace Solvario.Fivem.Framework.Properties.Client
             EnterProperty(previewCharProperty, true);
         }
 
-        internal async void EnterProperty(Models.CharacterProperty charProperty, bool isPreview = false)
+        internal async void EnterProperty(Framework.Models.CharacterProperty charProperty, bool isPreview = false)
         {
             try
             {
@@ -694,7 +694,7 @@ namespace Solvario.Fivem.Framework.Properties.Client
                     // Invites from an earlier visit do not carry over into a newly entered
                     // property.
                     _invitedPlayers.Clear();
-                    TriggerServerEvent("PD:Server:Properties:EnterProperty", Common.Json.Stringify(charProperty));
+                    TriggerServerEvent("PD:Server:Properties:EnterProperty", Fivem.Common.Json.Stringify(charProperty));
                 }
                 else
                 {

@@ -15,7 +15,7 @@ using static Solvario.Fivem.Framework.Server.Api.EconomyService;
 using static Solvario.Fivem.Framework.Common.Config;
 using static Solvario.Fivem.Common.Json;
 using static Solvario.Fivem.Framework.Server.Api.PropertyService;
-using Logger = Solvario.Fivem.Common.Server.Logger;
+using Solvario.Fivem.Common.Server;
 using static Solvario.Fivem.Framework.Server.Api.PatrolService;
 using Solvario.Fivem.Framework.Server.Api;
 

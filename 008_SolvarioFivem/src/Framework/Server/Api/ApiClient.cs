@@ -31,7 +31,7 @@ namespace Solvario.Fivem.Framework.Server.Api
 			var fullUrl = (_baseUrl + url).Replace("#", "%23");
 			RequestResponse count = await _httpHelper.Request(fullUrl, method, bodyData, _headers);
 
-			if (count.status < 200 || count.status >= 300)
+			if ((int)count.status < 200 || (int)count.status >= 300)
 			{
 				Debug.WriteLine($"Failed request {count.content}");
 				return null;

@@ -1,8 +1,0 @@
-namespace Solvario.Fivem.Framework.Models
-{
-    public enum PatrolLogType
-    {
-        Production,
-        Development
-    }
-}
