@@ -19,7 +19,7 @@ namespace Solvario.Fivem.Common
         /// <summary>
         /// Parses JSON.
         /// </summary>
-        public static T Parse<T>(this string json) where T : class
+        public static T Parse<T>(string json) where T : class
         {
             // A null, empty or whitespace input returns null without trying to parse.
             if (string.IsNullOrWhiteSpace(json))
@@ -69,7 +69,7 @@ namespace Solvario.Fivem.Common
             }
         }
 
-        public static string Stringify(this object data)
+        public static string Stringify(object data)
         {
             // Returns null for null input, never the text "null".
             if(data is null)
