@@ -26,7 +26,7 @@ namespace Solvario.Fivem.Common.Client
 
         protected ClientCommonScript()
         {
-            EventHandlers[CLIENT_CALLBACK_RETURN] += new Action<string, object>(OnCallbackReturned);
+            EventHandlers[CLIENT_CALLBACK_RETURN] += new Action<string, object>((id, value) => _callbacks.Complete(id, value));
         }
 
         /// <summary>
@@ -46,20 +46,6 @@ namespace Solvario.Fivem.Common.Client
         public static void ReturnServerCallback(string id, object value)
         {
             TriggerServerEvent(SERVER_CALLBACK_RETURN, id, value);
-        }
-
-        private static async void OnCallbackReturned(string id, object value)
-        {
-            id = id.ToLower();
-            if (!_callbacks.ContainsKey(id))
-            {
-                return;
-            }
-
-            CallbackHandlerEntry entry = _callbacks[id];
-            _callbacks.Remove(id);
-            await entry.Invoke(value);
-            entry.Destroy();
         }
     }
 }

@@ -36,6 +36,24 @@ namespace Solvario.Fivem.Common.Models
             // changes the entry the getter returned.
             set { }
         }
+
+        /// <summary>
+        /// Calls the callbacks stored under id once with the value, then forgets them; an id with
+        /// no entry is passed over.
+        /// </summary>
+        public async Task Complete(string id, object value)
+        {
+            id = id.ToLower();
+            if (!ContainsKey(id))
+            {
+                return;
+            }
+
+            var entry = base[id];
+            Remove(id);
+            await entry.Invoke(value);
+            entry.Destroy();
+        }
     }
 
     public class CallbackHandlerEntry

@@ -32,7 +32,7 @@ namespace Solvario.Fivem.Common.Server
                 _httpHelper = httpHelper;
             }
 
-            EventHandlers[SERVER_CALLBACK_RETURN] += new Action<string, object>(OnCallbackReturned);
+            EventHandlers[SERVER_CALLBACK_RETURN] += new Action<string, object>((id, value) => _callbacks.Complete(id, value));
         }
 
         /// <summary>
@@ -84,20 +84,6 @@ namespace Solvario.Fivem.Common.Server
             string id = Guid.NewGuid().ToString();
             _callbacks[id] += callback;
             return id;
-        }
-
-        private static async void OnCallbackReturned(string id, object value)
-        {
-            id = id.ToLower();
-            if (!_callbacks.ContainsKey(id))
-            {
-                return;
-            }
-
-            CallbackHandlerEntry entry = _callbacks[id];
-            _callbacks.Remove(id);
-            await entry.Invoke(value);
-            entry.Destroy();
         }
     }
 
