@@ -439,9 +439,9 @@ namespace Solvario.Fivem.Framework.Government.Client
 
             Action<string> callback = (string json) =>
             {
-                // Always replaces the first DRIVERS license whatever licenseId was edited; with no
-                // such license the index is -1 and the assignment throws.
-                var currentLicense = _currentCharacter.Licenses.FirstOrDefault(c => c.LicenseType == "DRIVERS");
+                // With no license of that id in the local list the index is -1 and the assignment
+                // throws.
+                var currentLicense = _currentCharacter.Licenses.FirstOrDefault(c => c.LicenseId == id);
                 var vehicleIndex = _currentCharacter.Licenses.IndexOf(currentLicense);
                 currentLicense = Json.Parse<CharacterLicense>(json);
                 _currentCharacter.Licenses[vehicleIndex] = currentLicense;
@@ -464,7 +464,7 @@ namespace Solvario.Fivem.Framework.Government.Client
             {
                 try
                 {
-                    var license = Json.Parse<CharacterLicense>(licenseJson);
+                    var license = Json.Parse<CharacterLicense>(licenseJson) ?? throw new Exception("The license was not created");
                     (_currentCharacter.Licenses ?? (_currentCharacter.Licenses = new List<CharacterLicense>())).Add(license);
 
                     TriggerEvent("PD:Framework:CharacterChanged", Json.Stringify(_currentCharacter));
