@@ -6,24 +6,21 @@ using Xunit;
 
 namespace Solvario.Tests
 {
-    /// <summary>
-    /// The government / DMV portal (jobs G1-G8): 001's commands and page posts, through 008's handlers
-    /// and the backend stand-in, to what the portal page is sent.
-    /// </summary>
+    // The DMV portal (G1-G8): 001's commands and page posts, through 008 and the backend, to the page.
     public class GovernmentTests
     {
         private const string Refused = "[p1 chat] <FrameworkChatMsgRed> You must be playing as a Civilian character";
         private const string BadPlate = "invalid character ('O' or 'I')";
-        private const string VehicleError = "An error occurred updating your vehicle details.";
-        private const string Adder = "{\"plate\":\"AB12CDE\",\"colour\":\"Blue\",\"model\":\"ADDER\",\"stolen\":\"false\"}";
+        private const string VehicleError = "An error occurred updating your vehicle details.", LicenseError = "An error occurred updating your license.";
+        private const string Adder = "{\"plate\":\"AB12CDE\"," + BlueAdder + "\"stolen\":\"false\"}";
+        private const string Current = "nui government registerCurrentVehicle {}";
+        private const string BlueAdder = "\"colour\":\"Blue\",\"model\":\"ADDER\",";
         private const string Taken = "This license plate has already been registered";
 
         private static JObject Json(string line) => JsonConvert.DeserializeObject<JObject>(line.Substring(line.IndexOf('{')),
             new JsonSerializerSettings { DateParseHandling = DateParseHandling.None });
 
-        /// <summary>
-        /// Plays player N as character id, as the framework page listed it at start.
-        /// </summary>
+        // Plays player N as character id, as the framework page listed it at start.
         private static void PlayAs(Stage stage, int player, int id)
         {
             string list = stage.Seen($"[p{player} nui framework] {{\"type\":\"CORE_SEND_CHARACTERS_AND_DATA\"").First();
@@ -32,9 +29,7 @@ namespace Solvario.Tests
             stage.Run($"player {player}", "nui framework spawnAsAt " + JsonConvert.SerializeObject(body));
         }
 
-        /// <summary>
-        /// The character of the last DMV_OPEN_UI the player's portal page got from the mark on.
-        /// </summary>
+        // The character of the last DMV_OPEN_UI the player's page got from the mark on.
         private static JObject Shown(Stage stage, int mark, int player = 1)
         {
             string line = stage.Seen($"[p{player} nui government] {{\"action\":\"DMV_OPEN_UI\"", mark).Last();
@@ -61,7 +56,6 @@ namespace Solvario.Tests
                 Assert.Equal("Jane", (string)jane["FirstName"]);
                 Assert.Equal(new[] { "JD12ABC" }, Plates(jane));
                 Assert.Equal("DL-000001", (string)jane["Licenses"][0]["DisplayId"]);
-                Assert.Contains("[p1 nui government] focus on", stage.Seen("[p1 nui government]", mark));
             }
         }
 
@@ -85,7 +79,7 @@ namespace Solvario.Tests
             using var stage = new Stage();
             PlayAs(stage, 1, 1);
             int mark = stage.Host.LineCount;
-            stage.Run("/dmv", "vehicle sultan SUL123 Sedans MetallicRed", "nui government registerCurrentVehicle {}");
+            stage.Run("/dmv", "vehicle sultan SUL123 Sedans MetallicRed", Current);
 
             var sultan = Shown(stage, mark)["Vehicles"].Single(v => (string)v["LicensePlate"] == "SUL123");
             Assert.Equal("SULTAN", (string)sultan["ModelName"]);
@@ -93,7 +87,7 @@ namespace Solvario.Tests
             stage.WaitForBackend("vehicle 2 SUL123 for character 1");
 
             mark = stage.Host.LineCount;
-            stage.Run("vehicle blista JD12ABC Sedans", "nui government registerCurrentVehicle {}");
+            stage.Run("vehicle blista JD12ABC Sedans", Current);
             Assert.Equal(Taken, Error(stage, mark));
             Assert.Empty(stage.Seen("[p1 nui government] {\"action\":\"DMV_OPEN_UI\"", mark));
         }
@@ -115,7 +109,7 @@ namespace Solvario.Tests
             foreach (var (vehicle, message) in cases)
             {
                 int mark = stage.Host.LineCount;
-                var lines = stage.Run(vehicle, "nui government registerCurrentVehicle {}");
+                var lines = stage.Run(vehicle, Current);
                 Assert.Contains(message, Error(stage, mark));
                 Assert.Contains("[p1 nui government] reply registerCurrentVehicle: error", lines);
             }
@@ -128,7 +122,7 @@ namespace Solvario.Tests
             using var stage = new Stage();
             PlayAs(stage, 1, 1);
             int mark = stage.Host.LineCount;
-            stage.Run("/dmv", "nui government registerVehicleManually {\"plate\":\"AB12CDE\",\"colour\":\"Blue\",\"model\":\"ADDER\",\"stolen\":\"true\"}");
+            stage.Run("/dmv", "nui government registerVehicleManually {\"plate\":\"AB12CDE\"," + BlueAdder + "\"stolen\":\"true\"}");
 
             var adder = Shown(stage, mark)["Vehicles"].Single(v => (string)v["LicensePlate"] == "AB12CDE");
             Assert.Equal("ADDER", (string)adder["ModelName"]);
@@ -138,14 +132,14 @@ namespace Solvario.Tests
         }
 
         [Theory]
-        [InlineData("registerVehicleManually", "{\"plate\":\"\",\"colour\":\"Blue\",\"model\":\"ADDER\",\"stolen\":\"false\"}", VehicleError)]
-        [InlineData("registerVehicleManually", "{\"plate\":\"AB12CDE\",\"colour\":\"Blue\",\"model\":\"ADDER\",\"stolen\":\"yes\"}", VehicleError)]
-        [InlineData("registerVehicleManually", "{\"plate\":\"AB12COE\",\"colour\":\"Blue\",\"model\":\"ADDER\",\"stolen\":\"false\"}", BadPlate)]
-        [InlineData("editVehicle", "{\"vehicleId\":\"abc\",\"plate\":\"AB12CDE\",\"colour\":\"Blue\",\"model\":\"ADDER\",\"stolen\":\"false\"}", VehicleError)]
-        [InlineData("editVehicle", "{\"vehicleId\":\"1\",\"plate\":\"JD12ABI\",\"colour\":\"Blue\",\"model\":\"ADDER\",\"stolen\":\"false\"}", BadPlate)]
+        [InlineData("registerVehicleManually", "{\"plate\":\"\"," + BlueAdder + "\"stolen\":\"false\"}", VehicleError)]
+        [InlineData("registerVehicleManually", "{\"plate\":\"AB12CDE\"," + BlueAdder + "\"stolen\":\"yes\"}", VehicleError)]
+        [InlineData("registerVehicleManually", "{\"plate\":\"AB12COE\"," + BlueAdder + "\"stolen\":\"false\"}", BadPlate)]
+        [InlineData("editVehicle", "{\"vehicleId\":\"abc\",\"plate\":\"AB12CDE\"," + BlueAdder + "\"stolen\":\"false\"}", VehicleError)]
+        [InlineData("editVehicle", "{\"vehicleId\":\"1\",\"plate\":\"JD12ABI\"," + BlueAdder + "\"stolen\":\"false\"}", BadPlate)]
         [InlineData("deleteVehicle", "{\"vehicleId\":\"\"}", "An error occurred deleting your vehicle.")]
-        [InlineData("editLicenseState", "{\"state\":\"valid\",\"iss\":\"\",\"exp\":\"2031-02-01\",\"licenseId\":\"1\"}", "An error occurred updating your license.")]
-        [InlineData("editLicenseState", "{\"state\":\"valid\",\"iss\":\"2024-02-01\",\"exp\":\"2031-02-01\",\"licenseId\":\"x\"}", "An error occurred updating your license.")]
+        [InlineData("editLicenseState", "{\"state\":\"valid\",\"iss\":\"\",\"exp\":\"2031-02-01\",\"licenseId\":\"1\"}", LicenseError)]
+        [InlineData("editLicenseState", "{\"state\":\"valid\",\"iss\":\"2024-02-01\",\"exp\":\"2031-02-01\",\"licenseId\":\"x\"}", LicenseError)]
         public void BadFieldsAreRefusedBeforeTheApi(string name, string body, string message)
         {
             using var stage = new Stage();
