@@ -223,7 +223,7 @@ namespace Framework.Client
                     type = "CORE_SEND_CHARACTERS_AND_DATA",
                     framework_user = _currentUser.Characters.
                         Where(c => _currentUser.UserDepartments.ToList().
-                        Exists(d => d.DepartmentId == c.DepartmentId)).
+                        Exists(d => d.DepartmentId == c.DepartmentId && d.Department.IsInGame)).
                         OrderByDescending(c => c.DepartmentId == userPrimaryDepartmentId).
                         ThenBy(c => c.DepartmentId).
                         ThenBy(c => c.FirstName).
@@ -480,7 +480,7 @@ namespace Framework.Client
                     character, Json.Stringify(new
                     {
                         DepartmentId = deptId,
-                        DateOfBirth = DateTime.Parse(dob).ToUniversalTime().ToString("yyyy-MM-dd"),
+                        DateOfBirth = DateTime.ParseExact(dob, "MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture).ToString("yyyy-MM-dd"),
                         FirstName = first_name,
                         LastName = last_name,
                         Gender = gender,

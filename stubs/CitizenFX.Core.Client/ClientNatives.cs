@@ -41,8 +41,8 @@ namespace CitizenFX.Core.Native
         public static void DoScreenFadeIn(int duration) { if (R.FadedOut) Host.Print("screen", "faded in"); R.FadedOut = false; }
         public static bool IsScreenFadedOut() => R.FadedOut;
         public static bool IsScreenFadedIn() => !R.FadedOut;
-        public static void SwitchOutPlayer(int ped, int flags, int switchType) => R.SwitchedOut = true;
-        public static void SwitchInPlayer(int ped) => R.SwitchedOut = false;
+        public static void SwitchOutPlayer(int ped, int flags, int switchType) { if (!R.SwitchedOut) Host.Print("screen", "switched out"); R.SwitchedOut = true; }
+        public static void SwitchInPlayer(int ped) { if (R.SwitchedOut) Host.Print("screen", "switched in"); R.SwitchedOut = false; }
         public static int GetPlayerSwitchState() => R.SwitchedOut ? 5 : 12;
         public static bool IsPlayerSwitchInProgress() => R.SwitchedOut;
         public static void RequestCollisionAtCoord(float x, float y, float z) { }
