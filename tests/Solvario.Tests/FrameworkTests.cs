@@ -1,0 +1,279 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using StandIn;
+using Xunit;
+
+namespace Solvario.Tests
+{
+    /// <summary>
+    /// The framework resource (client 005, server 008): character screen, characters, settings, chat,
+    /// AOP on the page, and the server API other scripts use (jobs F1-F15).
+    /// </summary>
+    public class FrameworkTests
+    {
+        private const string Screen = "{\"type\":\"CORE_SEND_CHARACTERS_AND_DATA\"";
+
+        [Fact]
+        public void F1_StartShowsTheCharactersOfInGameDepartmentsAndTheCommandsToggleTheScreen()
+        {
+            using var stage = new Stage();
+
+            // Alice: the primary department (Civilian, 4) first, the STAFF character (not in game) left out.
+            JObject page = LastScreen(stage, 1);
+            Assert.Equal(new[] { 1, 2 }, page["framework_user"].Select(c => (int)c["CharacterId"]));
+            Assert.Equal(5, page["spawnlocations"].Count());
+            Assert.True((bool)page["settings"]["IsCloudSpawningEnabled"]);
+            Assert.Equal(new[] { 4 }, LastScreen(stage, 2)["framework_user"].Select(c => (int)c["CharacterId"]));
+
+            stage.Run("player 1");
+            foreach (string line in new[] { "/framework", "/changecharacter", "/selectcharacter", "/editcharacter", "event client PD:Client:Framework:ToggleUI" })
+            {
+                bool wasOpen = stage.Host.Lines.Last(l => l.StartsWith("[p1 nui framework] focus")).EndsWith("on");
+                var lines = stage.Run(line);
+                Assert.Contains(wasOpen ? "[p1 nui framework] {\"type\":\"CORE_HIDE_UI\"}" : "[p1 nui framework] focus on", lines);
+                Assert.Contains(lines, l => l.StartsWith("[p1 nui framework] focus " + (wasOpen ? "off" : "on")));
+            }
+        }
+
+        [Fact]
+        public void F1_APlayerWithoutAWhitelistedUserGetsNoUser()
+        {
+            var config = HostConfig.Load();
+            config.Players.Add(new PlayerConfig { Name = "Eve", Identifiers = new[] { "steam:110000100000099", "discord:200000000000000099" }, Position = new[] { 140f, -1030f, 29.37f } });
+            using var stage = new Stage(config: config);
+
+            Assert.Contains(stage.Seen("[p3 nui framework]"), l => l.Contains("\"type\":\"CORE_NO_USER\""));
+            Assert.DoesNotContain(stage.Seen("[p3 nui framework]"), l => l.Contains(Screen));
+        }
+
+        [Fact]
+        public void F2_PlayingAsACharacterSetsTheStateAndSpawnsThroughTheClouds()
+        {
+            using var stage = new Stage();
+
+            var lines = PlayAs(stage, 1, 1, x: "195.17", y: "-933.77", z: "30.69");
+
+            Assert.Contains("[p1 chat] <FrameworkChatMsgGrey> You are now playing as Jane Doe (CIV)", lines);
+            Assert.Contains("[p1 nui banking] {\"type\":\"UPDATE_CASH\",\"cash\":500.0}", lines); // CharacterChanged reached banking
+            Assert.Contains("[p1 screen] switched out", lines);
+            Assert.Contains("[p1 pos] (195.17, -933.77, 30.69) heading 0", lines);
+            Assert.Contains("[p1 nui framework] {\"type\":\"CORE_HIDE_UI\"}", lines);
+            var bag = stage.Host.Query(() => new Dictionary<string, string>(stage.Host.World.Bag("player:1")));
+            Assert.Equal(("1", "4", "4", "\"Jane Doe\""), (bag["CharacterId"], bag["DepartmentId"], bag["DepartmentType"], bag["CharacterName"]));
+        }
+
+        [Fact]
+        public void F2_PlayingAsACharacterWithAnOwnershipEntersTheProperty()
+        {
+            using var stage = new Stage();
+
+            var lines = PlayAs(stage, 1, 1, ownershipId: "1");
+
+            Assert.Contains("[p1 pos] (266.10, -1007.60, -101.00) heading 0", lines);
+            stage.WaitForBackend("GET /api/property/ownerships/1 200");
+        }
+
+        [Fact]
+        public void F3_F5_CreateAndDeleteRedrawTheListInItsOrder()
+        {
+            using var stage = new Stage();
+
+            var created = stage.Run("player 1", "nui framework createNewCharacter {\"firstName\":\"Ann\",\"lastName\":\"Lee\",\"gender\":\"Female\",\"money\":\"1000\",\"deptId\":\"4\",\"dob\":\"03/15/1995\"}");
+            stage.WaitForBackend("POST /api/character/create 201 (character 5 Ann Lee)");
+            Assert.Contains("[p1 nui framework] {\"type\":\"FRAMEWORK_SUCCESS_MESSAGE\",\"message\":\"Character successfully saved\"}", created);
+            JObject page = LastScreen(stage, 1);
+            Assert.Equal(new[] { 5, 1, 2 }, page["framework_user"].Select(c => (int)c["CharacterId"]));
+            Assert.Equal("1995-03-15T00:00:00", (string)page["framework_user"][0]["DateOfBirth"]);
+
+            var deleted = stage.Run("nui framework deleteCharacter {\"charid\":\"1\"}");
+            stage.WaitForBackend("DELETE /api/character/delete/1 200");
+            Assert.Contains("[p1 nui framework] {\"type\":\"FRAMEWORK_SUCCESS_MESSAGE\",\"message\":\"Character successfully deleted\"}", deleted);
+            Assert.Equal(new[] { 5, 2 }, LastScreen(stage, 1)["framework_user"].Select(c => (int)c["CharacterId"]));
+        }
+
+        [Fact]
+        public void F4_EditStoresTheCharacterAndRedrawsTheList()
+        {
+            using var stage = new Stage();
+
+            var lines = stage.Run("player 1", "nui framework editExistingChar {\"firstName\":\"Janet\",\"lastName\":\"Doe\",\"gender\":\"Female\",\"deptId\":\"4\",\"dob\":\"05/20/1991\",\"charid\":\"1\"}");
+
+            stage.WaitForBackend("PUT /api/character/update/1 200");
+            Assert.Contains("[p1 nui framework] {\"type\":\"FRAMEWORK_SUCCESS_MESSAGE\",\"message\":\"Character successfully saved\"}", lines);
+            JToken jane = LastScreen(stage, 1)["framework_user"].First(c => (int)c["CharacterId"] == 1);
+            Assert.Equal(("Janet", "1991-05-20T00:00:00"), ((string)jane["FirstName"], (string)jane["DateOfBirth"]));
+        }
+
+        [Theory]
+        [InlineData("createNewCharacter {\"firstName\":\"Ann\",\"lastName\":\"Lee\",\"gender\":\"Female\",\"money\":\"1000\",\"deptId\":\"4\"}")]
+        [InlineData("editExistingChar {\"firstName\":\"Janet\",\"lastName\":\"Doe\",\"gender\":\"Female\",\"deptId\":\"4\",\"dob\":\"05/20/1991\"}")]
+        [InlineData("deleteCharacter {}")]
+        public void F3_F4_F5_AMissingFieldGivesTheErrorMessageAndNoRequest(string post)
+        {
+            using var stage = new Stage();
+            int before = stage.BackendLines.Count;
+
+            var lines = stage.Run("player 1", "nui framework " + post);
+
+            Assert.Contains(lines, l => l.StartsWith("[p1 nui framework] {\"type\":\"FRAMEWORK_ERROR_MESSAGE\""));
+            Assert.DoesNotContain(stage.BackendLines.Skip(before), l => l.Contains("/api/character/"));
+        }
+
+        [Fact]
+        public void F6_CloudSettingIsStoredAndReadOnTheNextLoad()
+        {
+            using var stage = new Stage();
+
+            stage.Run("player 1", "nui framework saveSettings {\"cloud\":\"false\"}", "/framework", "/framework");
+
+            Assert.False((bool)LastScreen(stage, 1)["settings"]["IsCloudSpawningEnabled"]);
+            var lines = PlayAs(stage, 1, 1, x: "195.17", y: "-933.77", z: "30.69");
+            Assert.Contains("[p1 pos] (195.17, -933.77, 30.69) heading 0", lines);
+            Assert.DoesNotContain("[p1 screen] switched out", lines);
+        }
+
+        [Theory]
+        [InlineData("1", "[{\"CharacterPropertyId\":1,")]
+        [InlineData("2", "[]")]
+        public void F7_OwnershipsOfACharacterComeFromTheApi(string characterId, string ownerships)
+        {
+            using var stage = new Stage();
+
+            var lines = stage.Run("player 1", $"nui framework getOwnershipsFor {{\"charid\":\"{characterId}\"}}");
+
+            Assert.Contains(lines, l => l.StartsWith("[p1 nui framework] {\"type\":\"CORE_SENT_OWNERSHIPS\",\"ownerships\":" + ownerships));
+        }
+
+        [Fact]
+        public void F8_F9_CloseHidesTheScreenAndForceQuitLeavesTheGame()
+        {
+            using var stage = new Stage();
+
+            var closed = stage.Run("player 1", "nui framework exitUI {}");
+            Assert.Contains("[p1 nui framework] {\"type\":\"CORE_HIDE_UI\"}", closed);
+            Assert.Contains("[p1 nui framework] focus off", closed);
+
+            var quit = stage.Run("nui framework forceQuit {}");
+            Assert.Contains(quit, l => l.StartsWith("[host] p1 Alice left"));
+        }
+
+        [Fact]
+        public void F10_F11_ChatTemplatesAndAopOnThePage()
+        {
+            using var stage = new Stage(backend: false);
+
+            var lines = stage.Run("player 1",
+                "event client PD:Client:Framework:sendFrameworkMessageTemplate [1,\"grey\"]",
+                "event client PD:Client:Framework:sendFrameworkMessageTemplate [3,\"red\"]",
+                "event client PD:Client:Framework:sendFrameworkMessageTemplate [9,\"other\"]",
+                "event client PD:Client:Framework:SendAop [\"\\\"Sandy Shores\\\"\"]",
+                "event client PD:Client:Framework:SendAop [\" \"]");
+
+            Assert.Contains(stage.Host.Lines, l => l == "[p1 chat] template FrameworkChatMsgRed");
+            Assert.Equal(new[] { "[p1 chat] <FrameworkChatMsgGrey> grey", "[p1 chat] <FrameworkChatMsgRed> red", "[p1 chat] <FrameworkChatMsgGrey> other" },
+                lines.Where(l => l.StartsWith("[p1 chat]")));
+            Assert.Equal(new[] { "[p1 nui framework] {\"type\":\"AOP_UPDATE\",\"aop\":\"Sandy Shores\"}" }, lines.Where(l => l.Contains("AOP_UPDATE")));
+        }
+
+        [Fact]
+        public void F12_OtherResourcesGetTheCurrentCharacter()
+        {
+            using var stage = new Stage();
+            PlayAs(stage, 1, 2);
+
+            var (exported, sent) = stage.Host.Query(() =>
+            {
+                dynamic banking = Script(stage.Host, 1, "banking");
+                dynamic fromExport = banking.Exports["framework"].GetCurrentCharacter();
+                dynamic fromEvent = null;
+                BaseScriptOf(banking).GetMethod("TriggerEvent").Invoke(null, new object[] { "GetCurrentCharacter", new object[] { new Action<object>(c => fromEvent = c) } });
+                return ((string)fromExport.FirstName, (string)fromEvent.FirstName);
+            });
+
+            Assert.Equal(("John", "John"), (exported, sent));
+        }
+
+        [Fact]
+        public void F13_VehicleByPlateAnswersWithTheCallbackEvent()
+        {
+            using var stage = new Stage();
+            var answers = new List<string>();
+            stage.Host.Query(() =>
+            {
+                Script(stage.Host, 0, "aop").EventHandlers.Add("PD:Server:Framework:CB:GetVehicleByPlate", new Action<int, string>((id, vehicle) => answers.Add(id + " " + vehicle)));
+                return 0;
+            });
+
+            stage.Run("event local PD:Server:Framework:GetVehicleByPlate [7,\"JD12ABC\"]", "event local PD:Server:Framework:GetVehicleByPlate [8,\"NOPE1\"]");
+
+            Assert.Equal(2, answers.Count);
+            Assert.StartsWith("7 {\"VehicleId\":1,", answers[0]);
+            Assert.Contains("\"LicensePlate\":\"JD12ABC\"", answers[0]);
+            Assert.Equal("8 ", answers[1]);
+        }
+
+        [Fact]
+        public void F14_PatrolLogEventsReachTheApi()
+        {
+            using var stage = new Stage();
+
+            stage.Run("event local PD:Server:Framework:StartPatrolLog [1]", "event local PD:Server:Framework:AddPatrolLogEvent [1,2]",
+                "player 1", "event server PD:Server:Framework:EndPatrolLog [1]");
+
+            stage.WaitForBackend("GET /api/cad/patrol/logs/start/1/solvario 200 (patrol log 1 started for user 1)");
+            stage.WaitForBackend("GET /api/cad/patrol/logs/addEvent/1/2/solvario 200 (patrol log 1: event 1 character 2)");
+            stage.WaitForBackend("GET /api/cad/patrol/logs/end/1/solvario 200 (patrol log 1 ended");
+        }
+
+        [Fact]
+        public void F15_CashUpdateReachesOnlyThePlayerPlayingTheCharacter()
+        {
+            using var stage = new Stage();
+            PlayAs(stage, 1, 1);
+            PlayAs(stage, 2, 4);
+
+            var lines = stage.Run("event local PD:Server:UpdateCharacterCash [4,-10]");
+
+            stage.WaitForBackend("PUT /api/economy/cash/update/4/-10 200 (character 4 cash 290)");
+            Assert.Contains("[p2 nui banking] {\"type\":\"UPDATE_CASH\",\"cash\":290.0}", lines);
+            Assert.DoesNotContain(lines, l => l.StartsWith("[p1 nui banking]"));
+        }
+
+        /// <summary>The page's Play button: the character as the page got it, and where to spawn.</summary>
+        private static IReadOnlyList<string> PlayAs(Stage stage, int player, int characterId, string ownershipId = "", string x = "0.0", string y = "0.0", string z = "0.0")
+        {
+            JToken character = LastScreen(stage, player)["framework_user"].First(c => (int)c["CharacterId"] == characterId);
+            var body = new JObject { ["json"] = character.ToString(Formatting.None), ["ownershipId"] = ownershipId, ["xPos"] = x, ["yPos"] = y, ["zPos"] = z };
+            return stage.Run($"player {player}", "nui framework spawnAsAt " + body.ToString(Formatting.None));
+        }
+
+        private static JObject LastScreen(Stage stage, int player)
+        {
+            string line = stage.Seen($"[p{player} nui framework] {Screen}").Last();
+            return JsonConvert.DeserializeObject<JObject>(line.Substring(line.IndexOf('{')), new JsonSerializerSettings { DateParseHandling = DateParseHandling.None });
+        }
+
+        /// <summary>A script of a running resource on the server (0) or player N's client, as another resource would reach it.</summary>
+        private static dynamic Script(Host host, int side, string resource)
+        {
+            const BindingFlags any = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+            object s = side == 0 ? typeof(Host).GetField("Server", any).GetValue(host) : ((IDictionary)typeof(Host).GetField("_clients", any).GetValue(host))[side];
+            object runtime = s.GetType().GetField("Runtime").GetValue(s);
+            object res = ((IEnumerable)runtime.GetType().GetField("Resources", any).GetValue(runtime)).Cast<object>()
+                .First(r => (string)r.GetType().GetField("Name").GetValue(r) == resource);
+            return ((IList)res.GetType().GetField("Scripts").GetValue(res))[0];
+        }
+
+        private static Type BaseScriptOf(object script)
+        {
+            Type t = script.GetType();
+            while (t.Name != "BaseScript") t = t.BaseType;
+            return t;
+        }
+    }
+}
