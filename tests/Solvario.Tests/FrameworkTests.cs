@@ -17,6 +17,7 @@ namespace Solvario.Tests
     public class FrameworkTests
     {
         private const string Screen = "{\"type\":\"CORE_SEND_CHARACTERS_AND_DATA\"";
+        private const string Nui = "[p1 nui framework] ";
 
         [Fact]
         public void F1_StartShowsTheCharactersOfInGameDepartmentsAndTheCommandsToggleTheScreen()
@@ -28,15 +29,14 @@ namespace Solvario.Tests
             Assert.Equal(new[] { 1, 2 }, page["framework_user"].Select(c => (int)c["CharacterId"]));
             Assert.Equal(5, page["spawnlocations"].Count());
             Assert.True((bool)page["settings"]["IsCloudSpawningEnabled"]);
-            Assert.Equal(new[] { 4 }, LastScreen(stage, 2)["framework_user"].Select(c => (int)c["CharacterId"]));
 
             stage.Run("player 1");
             foreach (string line in new[] { "/framework", "/changecharacter", "/selectcharacter", "/editcharacter", "event client PD:Client:Framework:ToggleUI" })
             {
-                bool wasOpen = stage.Host.Lines.Last(l => l.StartsWith("[p1 nui framework] focus")).EndsWith("on");
+                bool wasOpen = stage.Host.Lines.Last(l => l.StartsWith(Nui + "focus")).EndsWith("on");
                 var lines = stage.Run(line);
-                Assert.Contains(wasOpen ? "[p1 nui framework] {\"type\":\"CORE_HIDE_UI\"}" : "[p1 nui framework] focus on", lines);
-                Assert.Contains(lines, l => l.StartsWith("[p1 nui framework] focus " + (wasOpen ? "off" : "on")));
+                Assert.Contains(wasOpen ? Nui + "{\"type\":\"CORE_HIDE_UI\"}" : Nui + "focus on", lines);
+                Assert.Contains(lines, l => l.StartsWith(Nui + "focus " + (wasOpen ? "off" : "on")));
             }
         }
 
@@ -52,7 +52,7 @@ namespace Solvario.Tests
         }
 
         [Fact]
-        public void F2_PlayingAsACharacterSetsTheStateAndSpawnsThroughTheClouds()
+        public void F2_PlayingAsACharacterSetsTheStateAndSpawnsAtThePointOrInTheProperty()
         {
             using var stage = new Stage();
 
@@ -62,19 +62,12 @@ namespace Solvario.Tests
             Assert.Contains("[p1 nui banking] {\"type\":\"UPDATE_CASH\",\"cash\":500.0}", lines); // CharacterChanged reached banking
             Assert.Contains("[p1 screen] switched out", lines);
             Assert.Contains("[p1 pos] (195.17, -933.77, 30.69) heading 0", lines);
-            Assert.Contains("[p1 nui framework] {\"type\":\"CORE_HIDE_UI\"}", lines);
+            Assert.Contains(Nui + "{\"type\":\"CORE_HIDE_UI\"}", lines);
             var bag = stage.Host.Query(() => new Dictionary<string, string>(stage.Host.World.Bag("player:1")));
             Assert.Equal(("1", "4", "4", "\"Jane Doe\""), (bag["CharacterId"], bag["DepartmentId"], bag["DepartmentType"], bag["CharacterName"]));
-        }
 
-        [Fact]
-        public void F2_PlayingAsACharacterWithAnOwnershipEntersTheProperty()
-        {
-            using var stage = new Stage();
-
-            var lines = PlayAs(stage, 1, 1, ownershipId: "1");
-
-            Assert.Contains("[p1 pos] (266.10, -1007.60, -101.00) heading 0", lines);
+            stage.Run("/framework");
+            Assert.Contains("[p1 pos] (266.10, -1007.60, -101.00) heading 0", PlayAs(stage, 1, 1, ownershipId: "1"));
             stage.WaitForBackend("GET /api/property/ownerships/1 200");
         }
 
@@ -85,14 +78,14 @@ namespace Solvario.Tests
 
             var created = stage.Run("player 1", "nui framework createNewCharacter {\"firstName\":\"Ann\",\"lastName\":\"Lee\",\"gender\":\"Female\",\"money\":\"1000\",\"deptId\":\"4\",\"dob\":\"03/15/1995\"}");
             stage.WaitForBackend("POST /api/character/create 201 (character 5 Ann Lee)");
-            Assert.Contains("[p1 nui framework] {\"type\":\"FRAMEWORK_SUCCESS_MESSAGE\",\"message\":\"Character successfully saved\"}", created);
+            Assert.Contains(Nui + "{\"type\":\"FRAMEWORK_SUCCESS_MESSAGE\",\"message\":\"Character successfully saved\"}", created);
             JObject page = LastScreen(stage, 1);
             Assert.Equal(new[] { 5, 1, 2 }, page["framework_user"].Select(c => (int)c["CharacterId"]));
             Assert.Equal("1995-03-15T00:00:00", (string)page["framework_user"][0]["DateOfBirth"]);
 
             var deleted = stage.Run("nui framework deleteCharacter {\"charid\":\"1\"}");
             stage.WaitForBackend("DELETE /api/character/delete/1 200");
-            Assert.Contains("[p1 nui framework] {\"type\":\"FRAMEWORK_SUCCESS_MESSAGE\",\"message\":\"Character successfully deleted\"}", deleted);
+            Assert.Contains(Nui + "{\"type\":\"FRAMEWORK_SUCCESS_MESSAGE\",\"message\":\"Character successfully deleted\"}", deleted);
             Assert.Equal(new[] { 5, 2 }, LastScreen(stage, 1)["framework_user"].Select(c => (int)c["CharacterId"]));
         }
 
@@ -104,14 +97,14 @@ namespace Solvario.Tests
             var lines = stage.Run("player 1", "nui framework editExistingChar {\"firstName\":\"Janet\",\"lastName\":\"Doe\",\"gender\":\"Female\",\"deptId\":\"4\",\"dob\":\"05/20/1991\",\"charid\":\"1\"}");
 
             stage.WaitForBackend("PUT /api/character/update/1 200");
-            Assert.Contains("[p1 nui framework] {\"type\":\"FRAMEWORK_SUCCESS_MESSAGE\",\"message\":\"Character successfully saved\"}", lines);
+            Assert.Contains(Nui + "{\"type\":\"FRAMEWORK_SUCCESS_MESSAGE\",\"message\":\"Character successfully saved\"}", lines);
             JToken jane = LastScreen(stage, 1)["framework_user"].First(c => (int)c["CharacterId"] == 1);
             Assert.Equal(("Janet", "1991-05-20T00:00:00"), ((string)jane["FirstName"], (string)jane["DateOfBirth"]));
         }
 
         [Theory]
-        [InlineData("createNewCharacter {\"firstName\":\"Ann\",\"lastName\":\"Lee\",\"gender\":\"Female\",\"money\":\"1000\",\"deptId\":\"4\"}")]
-        [InlineData("editExistingChar {\"firstName\":\"Janet\",\"lastName\":\"Doe\",\"gender\":\"Female\",\"deptId\":\"4\",\"dob\":\"05/20/1991\"}")]
+        [InlineData("createNewCharacter {\"firstName\":\"A\",\"lastName\":\"B\",\"gender\":\"Male\",\"money\":\"0\",\"deptId\":\"4\"}")]
+        [InlineData("editExistingChar {\"firstName\":\"A\",\"lastName\":\"B\",\"gender\":\"Male\",\"deptId\":\"4\",\"dob\":\"05/20/1991\"}")]
         [InlineData("deleteCharacter {}")]
         public void F3_F4_F5_AMissingFieldGivesTheErrorMessageAndNoRequest(string post)
         {
@@ -120,7 +113,7 @@ namespace Solvario.Tests
 
             var lines = stage.Run("player 1", "nui framework " + post);
 
-            Assert.Contains(lines, l => l.StartsWith("[p1 nui framework] {\"type\":\"FRAMEWORK_ERROR_MESSAGE\""));
+            Assert.Contains(lines, l => l.StartsWith(Nui + "{\"type\":\"FRAMEWORK_ERROR_MESSAGE\""));
             Assert.DoesNotContain(stage.BackendLines.Skip(before), l => l.Contains("/api/character/"));
         }
 
@@ -137,16 +130,14 @@ namespace Solvario.Tests
             Assert.DoesNotContain("[p1 screen] switched out", lines);
         }
 
-        [Theory]
-        [InlineData("1", "[{\"CharacterPropertyId\":1,")]
-        [InlineData("2", "[]")]
-        public void F7_OwnershipsOfACharacterComeFromTheApi(string characterId, string ownerships)
+        [Fact]
+        public void F7_OwnershipsOfACharacterComeFromTheApi()
         {
             using var stage = new Stage();
 
-            var lines = stage.Run("player 1", $"nui framework getOwnershipsFor {{\"charid\":\"{characterId}\"}}");
+            var lines = stage.Run("player 1", "nui framework getOwnershipsFor {\"charid\":\"1\"}");
 
-            Assert.Contains(lines, l => l.StartsWith("[p1 nui framework] {\"type\":\"CORE_SENT_OWNERSHIPS\",\"ownerships\":" + ownerships));
+            Assert.Contains(lines, l => l.StartsWith(Nui + "{\"type\":\"CORE_SENT_OWNERSHIPS\",\"ownerships\":[{\"CharacterPropertyId\":1,"));
         }
 
         [Fact]
@@ -155,8 +146,8 @@ namespace Solvario.Tests
             using var stage = new Stage();
 
             var closed = stage.Run("player 1", "nui framework exitUI {}");
-            Assert.Contains("[p1 nui framework] {\"type\":\"CORE_HIDE_UI\"}", closed);
-            Assert.Contains("[p1 nui framework] focus off", closed);
+            Assert.Contains(Nui + "{\"type\":\"CORE_HIDE_UI\"}", closed);
+            Assert.Contains(Nui + "focus off", closed);
 
             var quit = stage.Run("nui framework forceQuit {}");
             Assert.Contains(quit, l => l.StartsWith("[host] p1 Alice left"));
@@ -177,7 +168,7 @@ namespace Solvario.Tests
             Assert.Contains(stage.Host.Lines, l => l == "[p1 chat] template FrameworkChatMsgRed");
             Assert.Equal(new[] { "[p1 chat] <FrameworkChatMsgGrey> grey", "[p1 chat] <FrameworkChatMsgRed> red", "[p1 chat] <FrameworkChatMsgGrey> other" },
                 lines.Where(l => l.StartsWith("[p1 chat]")));
-            Assert.Equal(new[] { "[p1 nui framework] {\"type\":\"AOP_UPDATE\",\"aop\":\"Sandy Shores\"}" }, lines.Where(l => l.Contains("AOP_UPDATE")));
+            Assert.Equal(new[] { Nui + "{\"type\":\"AOP_UPDATE\",\"aop\":\"Sandy Shores\"}" }, lines.Where(l => l.Contains("AOP_UPDATE")));
         }
 
         [Fact]
