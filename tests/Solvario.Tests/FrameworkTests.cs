@@ -93,8 +93,18 @@ namespace Solvario.Tests
         public void F4_EditStoresTheCharacterAndRedrawsTheList()
         {
             using var stage = new Stage();
-
-            var lines = stage.Run("player 1", "nui framework editExistingChar {\"firstName\":\"Janet\",\"lastName\":\"Doe\",\"gender\":\"Female\",\"deptId\":\"4\",\"dob\":\"05/20/1991\",\"charid\":\"1\"}");
+            IReadOnlyList<string> lines;
+            Environment.SetEnvironmentVariable("TZ", "Asia/Tokyo"); // the player's clock, ahead of UTC
+            TimeZoneInfo.ClearCachedData();
+            try
+            {
+                lines = stage.Run("player 1", "nui framework editExistingChar {\"firstName\":\"Janet\",\"lastName\":\"Doe\",\"gender\":\"Female\",\"deptId\":\"4\",\"dob\":\"05/20/1991\",\"charid\":\"1\"}");
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TZ", null);
+                TimeZoneInfo.ClearCachedData();
+            }
 
             stage.WaitForBackend("PUT /api/character/update/1 200");
             Assert.Contains(Nui + "{\"type\":\"FRAMEWORK_SUCCESS_MESSAGE\",\"message\":\"Character successfully saved\"}", lines);
