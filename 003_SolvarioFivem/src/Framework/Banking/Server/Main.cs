@@ -83,7 +83,7 @@ namespace Framework.Banking.Server
         {
             var recipient = Players[recipientId];
             string playerName = player.State.Get("CharacterName");
-            string recipientName = recipient.State.Get("CharacterName");
+            string recipientName = recipient?.State.Get("CharacterName");
             
             if(recipient is null || recipient.Name is null || playerName is null || recipientName is null || player.Handle == recipientId.ToString())
             {
