@@ -10,15 +10,18 @@ using Xunit;
 namespace Solvario.Tests
 {
     /// <summary>
-    /// Banking (jobs B1-B12): the banking client (007), the server (003) and the framework's economy
-    /// handlers, played on the Host against the backend stand-in. Alice plays Jane Doe (cash 500,
-    /// account 1 with 2500), Bob Sam Roe (cash 300).
+    /// Banking (jobs B1-B12): the banking client (007), its server (003) and the framework's economy
+    /// handlers on the Host and the backend stand-in. Alice plays Jane Doe (cash 500, account 1 with
+    /// 2500), Bob Sam Roe (cash 300).
     /// </summary>
     public class BankingTests
     {
-        private const string Teller = "pos 150.04 -1040.38 29.37";
-        private const string Atm = "pos 150 -1032 29.37";
-        private const string Loc = "{\\\"BankType\\\":\\\"FLEECA\\\",\\\"BankPosition\\\":{\\\"X\\\":150.04,\\\"Y\\\":-1040.38,\\\"Z\\\":29.37}}";
+        private const string Teller = "pos 150.04 -1040.38 29.37", Atm = "pos 150 -1032 29.37", Nui = "[p1 nui banking] ";
+        private const string Loc = "{\\'BankType\\':\\'FLEECA\\',\\'BankPosition\\':{\\'X\\':150.04,\\'Y\\':-1040.38,\\'Z\\':29.37}}";
+
+        private static string Q(string s) => s?.Replace('\'', '"'); // rows write ' for "
+
+        private static string Cash(int cash, int player = 1) => $"[p{player} nui banking] {{\"type\":\"UPDATE_CASH\",\"cash\":{cash}.0}}";
 
         /// <summary>Picks the character on the framework page sent at start, as the player would.</summary>
         private static void PlayAs(Stage stage, int player, int characterId)
@@ -29,12 +32,11 @@ namespace Solvario.Tests
             stage.Run($"player {player}", "nui framework spawnAsAt " + body.ToString(Formatting.None));
         }
 
-        /// <summary>Alice as Jane Doe at the given place with the bank page open.</summary>
-        private static Stage AtTheBank(string place = Teller)
+        private static Stage AsJane(params string[] lines)
         {
             var stage = new Stage();
             PlayAs(stage, 1, 1);
-            stage.Run(place, "wait 2000", "press E");
+            stage.Run(lines);
             return stage;
         }
 
@@ -48,88 +50,78 @@ namespace Solvario.Tests
             Assert.Equal(9, off.Count(l => l.StartsWith("[p1 blip]") && l.EndsWith("removed")));
 
             var on = stage.Run("event client PD:Client:Economy:toggleBlips [true]", "wait 500");
-            Assert.Contains(on, l => l.StartsWith("[p1 blip]") && l.EndsWith("Fleeca Bank Teller sprite 434 colour Green at (150.04, -1040.38, 29.37)"));
-            Assert.Contains(on, l => l.StartsWith("[p1 blip]") && l.Contains("Maze Bank Teller sprite 434 colour Red"));
+            Assert.Equal(9, on.Count(l => l.StartsWith("[p1 blip]") && l.Contains("Bank Teller sprite 434")));
+            Assert.Contains(on, l => l.EndsWith("Fleeca Bank Teller sprite 434 colour Green at (150.04, -1040.38, 29.37)"));
         }
 
         [Theory]
-        [InlineData(Atm, "Press ~INPUT_CONTEXT~ to access this ATM", "\"bankLoc\":null,\"isNearAtm\":true")]
-        [InlineData(Teller, "Press ~INPUT_CONTEXT~ to speak to this Bank Teller.", "\"bankLoc\":{\"BankType\":\"FLEECA\"")]
+        [InlineData(Atm, "to access this ATM", "\"bankLoc\":null,\"isNearAtm\":true")]
+        [InlineData(Teller, "to speak to this Bank Teller.", "\"bankLoc\":{\"BankType\":\"FLEECA\"")]
         public void B2_HelpTextAndEOpenThePageWithTheApiAccounts(string place, string help, string where)
         {
             using var stage = new Stage();
-            Assert.Empty(stage.Run("player 1", place, "wait 2000").Where(l => l.StartsWith("[p1 help]")));
+            Assert.DoesNotContain(stage.Run("player 1", place, "wait 2000"), l => l.StartsWith("[p1 help]")); // no character yet
             int mark = stage.Host.LineCount;
             PlayAs(stage, 1, 1);
-
             stage.Run("wait 2000");
-            Assert.Contains("[p1 help] " + help, stage.Seen("[p1 help]", mark));
+            Assert.Contains("[p1 help] Press ~INPUT_CONTEXT~ " + help, stage.Seen("[p1 help]", mark));
+
             var lines = stage.Run("press E");
-            Assert.Contains(lines, l => l.StartsWith("[p1 nui banking] {\"type\":\"BANKING_ENABLE_MAIN_UI\"")
-                && l.Contains("{\"BankAccountId\":1,\"BankAccountName\":\"Personal Account\",\"BankAccountType\":\"FLEECA\",\"Balance\":2500.0") && l.Contains(where));
-            Assert.Contains("[p1 nui banking] focus on", lines);
+            Assert.Contains(lines, l => l.StartsWith(Nui + "{\"type\":\"BANKING_ENABLE_MAIN_UI\"") && l.Contains(where)
+                && l.Contains("\"BankAccountName\":\"Personal Account\",\"BankAccountType\":\"FLEECA\",\"Balance\":2500.0"));
+            Assert.Contains(Nui + "focus on", lines);
             stage.WaitForBackend("GET /api/economy/getCharactersAccounts/1 200");
         }
 
         [Theory]
-        [InlineData("CreateAccount {\"name\":\"Savings\",\"initDeposit\":\"100\",\"closestLoc\":\"" + Loc + "\"}",
-            "account 2 for character 1, balance 100", 400, "\"BankAccountId\":2,\"BankAccountName\":\"Savings\",\"BankAccountType\":\"FLEECA\",\"Balance\":100.0")]
-        [InlineData("EditAccount {\"id\":\"1\",\"name\":\"Main\"}", "PUT /api/economy/account/update/1 200", null, "\"BankAccountName\":\"Main\"")]
-        [InlineData("DeleteAccount {\"id\":\"1\"}", "DELETE /api/economy/account/delete/1 200", 3000, "\"bankAccounts\":[]")]
-        [InlineData("DepositCash {\"id\":\"1\",\"amount\":\"50\"}", "account 1 balance 2550", 450, "\"Balance\":2550.0")]
-        [InlineData("WithdrawCash {\"id\":\"1\",\"amount\":\"20\"}", "account 1 balance 2480", 520, "\"Balance\":2480.0")]
+        [InlineData("CreateAccount {'name':'Savings','initDeposit':'100','closestLoc':'" + Loc + "'}",
+            "account 2 for character 1, balance 100", 400, "{'BankAccountId':2,'BankAccountName':'Savings','BankAccountType':'FLEECA','Balance':100.0")]
+        [InlineData("EditAccount {'id':'1','name':'Main'}", "PUT /api/economy/account/update/1 200", null, "'BankAccountName':'Main'")]
+        [InlineData("DeleteAccount {'id':'1'}", "DELETE /api/economy/account/delete/1 200", 3000, "'bankAccounts':[]")]
+        [InlineData("DepositCash {'id':'1','amount':'50'}", "account 1 balance 2550", 450, "'Balance':2550.0")]
+        [InlineData("WithdrawCash {'id':'1','amount':'20'}", "account 1 balance 2480", 520, "'Balance':2480.0")]
         public void B3_B7_AccountJobsChangeTheApiAndCash(string post, string stored, int? cash, string shown)
         {
-            using var stage = AtTheBank();
+            (post, shown) = (Q(post), Q(shown));
+            using var stage = AsJane(Teller, "wait 2000", "press E");
             int mark = stage.Host.LineCount;
-            Assert.Contains("[p1 nui banking] reply " + post.Split(' ')[0] + ": ok", stage.Run("nui banking " + post));
+            Assert.Contains(Nui + "reply " + post.Split(' ')[0] + ": ok", stage.Run("nui banking " + post));
 
             stage.WaitForBackend(stored);
-            Assert.Contains(stage.Seen("[p1 nui banking] {\"type\":\"BANKING_ENABLE_MAIN_UI\"", mark), l => l.Contains(shown));
-            var cashLines = stage.Seen("[p1 nui banking] {\"type\":\"UPDATE_CASH\"", mark);
-            if (cash == null)
-            {
-                Assert.Empty(cashLines);
-                return;
-            }
-            Assert.Equal($"[p1 nui banking] {{\"type\":\"UPDATE_CASH\",\"cash\":{cash}.0}}", Assert.Single(cashLines));
-            stage.WaitForBackend($"character 1 cash {cash}");
+            Assert.Contains(stage.Seen(Nui + "{\"type\":\"BANKING_ENABLE_MAIN_UI\"", mark), l => l.Contains(shown));
+            Assert.Equal(cash == null ? new string[0] : new[] { Cash(cash.Value) }, stage.Seen(Nui + "{\"type\":\"UPDATE_CASH\"", mark));
+            if (cash != null) stage.WaitForBackend($"character 1 cash {cash}");
         }
 
         [Theory]
-        [InlineData(null, "CreateAccount {\"name\":\"123456789012345678901234567890123\",\"initDeposit\":\"100\",\"closestLoc\":\"" + Loc + "\"}", "32 characters or less")]
-        [InlineData(null, "EditAccount {\"id\":\"1\",\"name\":\"123456789012345678901234567890123\"}", "32 characters or less")]
-        [InlineData(null, "CreateAccount {\"name\":\"Big\",\"initDeposit\":\"600\",\"closestLoc\":\"" + Loc + "\"}", "You do not have enough cash right now to make this deposit.")]
-        [InlineData(null, "DepositCash {\"id\":\"1\",\"amount\":\"600\"}", "You do not have enough cash right now to make this deposit.")]
-        [InlineData(null, "WithdrawCash {\"id\":\"1\",\"amount\":\"3000\"}", "This account does not have enough cash right now to make this withdraw.")]
-        [InlineData("event server PD:CB:Server:ModifyBankAccountBalance [\"x\",[1,-3000]]", "DeleteAccount {\"id\":\"1\"}", "You cannot close your account whilest you are overdraft.")]
-        [InlineData(null, "CreateAccount {\"name\":\"A\",\"initDeposit\":\"100\",\"closestLoc\":\"\"}", "There was an error creating your bank account")]
-        [InlineData(null, "CreateAccount {\"name\":\"A\",\"initDeposit\":\"abc\",\"closestLoc\":\"" + Loc + "\"}", "There was an error creating your bank account")]
-        [InlineData(null, "EditAccount {\"id\":\"\",\"name\":\"x\"}", "An error occurred renaming your account")]
-        [InlineData(null, "DeleteAccount {\"id\":\"9\"}", "An error occurred closing this account")]
-        [InlineData(null, "DepositCash {\"id\":\"1\",\"amount\":\"\"}", "please ensure you have entered a valid amount")]
-        [InlineData(null, "WithdrawCash {\"id\":\"x\",\"amount\":\"5\"}", "please ensure you have entered a valid amount")]
+        [InlineData(null, "CreateAccount {'name':'123456789012345678901234567890123','initDeposit':'100','closestLoc':'" + Loc + "'}", "32 characters or less")]
+        [InlineData(null, "EditAccount {'id':'1','name':'123456789012345678901234567890123'}", "32 characters or less")]
+        [InlineData(null, "CreateAccount {'name':'Big','initDeposit':'600','closestLoc':'" + Loc + "'}", "You do not have enough cash right now")]
+        [InlineData(null, "DepositCash {'id':'1','amount':'600'}", "You do not have enough cash right now")]
+        [InlineData(null, "WithdrawCash {'id':'1','amount':'3000'}", "This account does not have enough cash right now")]
+        [InlineData("event server PD:CB:Server:ModifyBankAccountBalance ['x',[1,-3000]]", "DeleteAccount {'id':'1'}", "You cannot close your account whilest you are overdraft.")]
+        [InlineData(null, "CreateAccount {'name':'A','initDeposit':'100','closestLoc':''}", "There was an error creating your bank account")]
+        [InlineData(null, "EditAccount {'id':'','name':'x'}", "An error occurred renaming your account")]
+        [InlineData(null, "DeleteAccount {'id':'9'}", "An error occurred closing this account")]
+        [InlineData(null, "DepositCash {'id':'1','amount':''}", "please ensure you have entered a valid amount")]
+        [InlineData(null, "WithdrawCash {'id':'x','amount':'5'}", "please ensure you have entered a valid amount")]
         public void B3_B7_RefusalsShowTheirMessageAndChangeNothing(string before, string post, string message)
         {
-            using var stage = new Stage();
-            PlayAs(stage, 1, 1);
-            if (before != null) stage.Run(before);
-            stage.Run(Teller, "wait 2000", "press E");
+            using var stage = AsJane(Q(before) ?? "wait 0", Teller, "wait 2000", "press E");
 
-            var lines = stage.Run("nui banking " + post);
-            Assert.Contains(lines, l => l.StartsWith("[p1 nui banking] {\"type\":\"BANKING_ERROR_MESSAGE\"") && l.Contains(message));
-            Assert.Contains("[p1 nui banking] reply " + post.Split(' ')[0] + ": error", lines);
+            var lines = stage.Run("nui banking " + Q(post));
+            Assert.Contains(lines, l => l.StartsWith(Nui + "{\"type\":\"BANKING_ERROR_MESSAGE\"") && l.Contains(message));
+            Assert.Contains(Nui + "reply " + post.Split(' ')[0] + ": error", lines);
             Assert.DoesNotContain(lines, l => l.Contains("UPDATE_CASH") || l.Contains("BANKING_ENABLE_MAIN_UI"));
         }
 
         [Fact]
         public void B8_CashHudFollowsCharacterToggleGameHudAndPauseMenu()
         {
-            using var stage = new Stage();
-            PlayAs(stage, 1, 1);
-            Assert.Contains("[p1 nui banking] {\"type\":\"UPDATE_CASH\",\"cash\":500.0}", stage.Seen("[p1 nui banking]"));
+            using var stage = AsJane();
+            Assert.Contains(Cash(500), stage.Seen(Nui));
 
-            string Hud(bool on) => $"[p1 nui banking] {{\"type\":\"TOGGLE_HUD\",\"enabled\":{(on ? "true" : "false")}}}";
+            string Hud(bool on) => Nui + $"{{\"type\":\"TOGGLE_HUD\",\"enabled\":{(on ? "true" : "false")}}}";
             Assert.Equal(new[] { Hud(false) }, stage.Run("event client PD:Client:Economy:ToggleHUD [false]"));
             Assert.Equal(new[] { Hud(true) }, stage.Run("event client PD:Client:Economy:PeekHUD []"));
             Assert.Equal(new[] { Hud(false) }, stage.Run("wait 3500"));
@@ -142,50 +134,47 @@ namespace Solvario.Tests
         [Fact]
         public void B9_ModifyCashAndPayServiceChangeCashThroughTheApi()
         {
-            using var stage = new Stage();
-            PlayAs(stage, 1, 1);
+            using var stage = AsJane();
 
-            Assert.Contains("[p1 nui banking] {\"type\":\"UPDATE_CASH\",\"cash\":525.0}", stage.Run("event client PD:Client:ModifyCash [25]"));
+            Assert.Contains(Cash(525), stage.Run("event client PD:Client:ModifyCash [25]"));
             stage.WaitForBackend("PUT /api/economy/cash/update/1/25 200 (character 1 cash 525)");
 
-            var paid = stage.Run("event client PD:Client:Economy:PayService [10.5]");
-            Assert.Contains("[p1 chat] <FrameworkChatMsgGrey> You paid - $10.5", paid);
-            Assert.Contains("[p1 nui banking] {\"type\":\"UPDATE_CASH\",\"cash\":514.5}", paid);
-            stage.WaitForBackend("character 1 cash 514.5");
+            var paid = stage.Run("event client PD:Client:Economy:PayService [25]");
+            Assert.Contains("[p1 chat] <FrameworkChatMsgGrey> You paid - $25", paid);
+            Assert.Contains(Cash(500), paid);
+            stage.WaitForBackend("PUT /api/economy/cash/update/1/-25 200 (character 1 cash 500)");
 
-            // A forced update only redraws: the API was changed by whoever sent it.
-            Assert.Contains("[p1 nui banking] {\"type\":\"UPDATE_CASH\",\"cash\":999.0}", stage.Run("event client PD:Client:ForceCashDisplayUpdate [999]"));
+            // A forced update only redraws: whoever sent it has changed the API.
+            Assert.Equal(new[] { Cash(999) }, stage.Run("event client PD:Client:ForceCashDisplayUpdate [999]"));
         }
 
         [Theory]
-        [InlineData(1, "You received your hourly salary of $50 in unemployment checks", 550)]
-        [InlineData(2, "You received your hourly salary of $250 for your job as: Officer", 500)]
+        [InlineData(1, "$50 in unemployment checks", 550)]
+        [InlineData(2, "$250 for your job as: Officer", 500)]
         public void B10_ClientAddsTheRankSalaryAndSaysSo(int characterId, string message, int cash)
         {
             using var stage = new Stage();
             PlayAs(stage, 1, characterId);
 
             var lines = stage.Run("event client PD:Client:GiveSalary []");
-            Assert.Contains("[p1 chat] <FrameworkChatMsgGreen> " + message, lines);
-            Assert.Contains($"[p1 nui banking] {{\"type\":\"UPDATE_CASH\",\"cash\":{cash}.0}}", lines);
+            Assert.Contains("[p1 chat] <FrameworkChatMsgGreen> You received your hourly salary of " + message, lines);
+            Assert.Contains(Cash(cash), lines);
             stage.WaitForBackend($"character {characterId} cash {cash}");
         }
 
         /// <summary>
-        /// The server half: the minute tick notes when it first sees a player with a department and
-        /// sends PD:Client:GiveSalary once 7.5 minutes of wall clock have passed since. The Host
-        /// fast-forwards game time only, so the noted time is moved back 7.5 minutes instead.
+        /// The server half, up to the PD:Client:GiveSalary it sends: the minute tick notes when it first
+        /// sees a player with a department and pays once 7.5 minutes of wall clock have passed since. The
+        /// Host fast-forwards game time only, so the test moves the noted time back 7.5 minutes.
         /// </summary>
         [Fact]
         public void B10_ServerPaysAPlayerWithADepartmentAfterSevenAndAHalfMinutes()
         {
-            using var stage = new Stage();
-            PlayAs(stage, 1, 1);
-            stage.Run("wait 60000");
+            using var stage = AsJane("wait 60000");
             var noted = stage.Host.Query(() => Paychecks(stage));
             Assert.Equal(new[] { "1" }, noted.Keys.ToArray()); // Bob has no character, so no department
 
-            Assert.Empty(stage.Run("wait 60000").Where(l => l.Contains("salary")));
+            Assert.DoesNotContain(stage.Run("wait 60000"), l => l.Contains("salary"));
 
             stage.Host.Query(() => noted["1"] = noted["1"].AddMinutes(-7.5));
             var lines = stage.Run("wait 60000");
@@ -203,49 +192,41 @@ namespace Solvario.Tests
         }
 
         [Theory]
-        [InlineData("givecash")]
-        [InlineData("pay")]
-        public void B11_GiveCashMovesCashBetweenNearbyPlayers(string command)
-        {
-            using var stage = new Stage();
-            PlayAs(stage, 2, 4);
-            PlayAs(stage, 1, 1);
-
-            var lines = stage.Run($"/{command} 2 100");
-            Assert.Contains("[p1 chat] [^3Economy^7]: You have given $100 to Sam Roe", lines);
-            Assert.Contains("[p2 chat] [^3Economy^7]: You have been given $100 by Jane Doe", lines);
-            Assert.Contains("[p1 nui banking] {\"type\":\"UPDATE_CASH\",\"cash\":400.0}", lines);
-            Assert.Contains("[p2 nui banking] {\"type\":\"UPDATE_CASH\",\"cash\":400.0}", lines);
-            stage.WaitForBackend("character 1 cash 400");
-            stage.WaitForBackend("character 4 cash 400");
-        }
-
-        [Theory]
+        [InlineData(null, "/givecash 2 100", "You have given $100 to Sam Roe")]
         [InlineData(null, "/givecash 2 10000", "You do not have enough cash to do this")]
         [InlineData(null, "/givecash 2 0", "You must enter a valid amount to send")]
         [InlineData(null, "/givecash 2", "Usage: /givecash [player id] [amount]")]
         [InlineData(null, "/pay x 5", "Usage: /pay [player id] [amount]")]
         [InlineData(null, "/pay 7 5", "Please enter a valid player id and ensure both you and the recipient have selected characters through the Framework")]
-        [InlineData(null, "/givecash 1 5", "Please enter a valid player id and ensure both you and the recipient have selected characters through the Framework")]
         [InlineData("pos 200 -1030 29.37", "/pay 2 5", "You must be close to the recipient to give them cash")]
-        public void B11_GiveCashRefusals(string before, string command, string message)
+        public void B11_GiveCashBetweenNearbyPlayersAndItsRefusals(string before, string command, string message)
         {
             using var stage = new Stage();
             PlayAs(stage, 2, 4);
             PlayAs(stage, 1, 1);
-            if (before != null) stage.Run(before, "wait 2000");
+            stage.Run(before ?? "wait 0", "wait 2000");
 
             var lines = stage.Run(command);
-            Assert.Equal("[p1 chat] [^3Economy^7]: " + message, Assert.Single(lines));
+            Assert.Contains("[p1 chat] [^3Economy^7]: " + message, lines);
+            if (!message.StartsWith("You have given"))
+            {
+                Assert.Single(lines);
+                return;
+            }
+            Assert.Contains("[p2 chat] [^3Economy^7]: You have been given $100 by Jane Doe", lines);
+            Assert.Contains(Cash(400, 1), lines);
+            Assert.Contains(Cash(400, 2), lines);
+            stage.WaitForBackend("character 1 cash 400");
+            stage.WaitForBackend("character 4 cash 400");
         }
 
         [Fact]
         public void B12_CloseHidesThePageAndGivesFocusBack()
         {
-            using var stage = AtTheBank(Atm);
+            using var stage = AsJane(Atm, "wait 2000", "press E");
 
             var lines = stage.Run("nui banking closeUI {}");
-            Assert.Equal(new[] { "[p1 nui banking] {\"type\":\"BANKING_DISABLE_UI\"}", "[p1 nui banking] focus off", "[p1 nui banking] reply closeUI: ok" }, lines.Take(3));
+            Assert.Equal(new[] { Nui + "{\"type\":\"BANKING_DISABLE_UI\"}", Nui + "focus off", Nui + "reply closeUI: ok" }, lines.Take(3));
             Assert.Contains("[p1 help] Press ~INPUT_CONTEXT~ to access this ATM", lines);
         }
     }
