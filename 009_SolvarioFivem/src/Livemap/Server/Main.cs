@@ -72,10 +72,10 @@ namespace Solvario.Fivem.Livemap.Server
         [EventHandler("onResourceStop")]
         internal void OnResourceStop(string name)
         {
-            if (name == API.GetCurrentResourceName() && _socket != null && _socket.Connected)
+            if (name == API.GetCurrentResourceName() && _socket != null)
                 try
                 {
-                    _socket.DisconnectAsync();
+                    _socket.DisconnectAsync().ContinueWith(t => _socket.Dispose());
                 }
                 catch (Exception e)
                 {
