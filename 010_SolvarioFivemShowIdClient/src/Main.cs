@@ -79,7 +79,7 @@ namespace Solvario.Fivem.ShowId.Client
 					action = "HIDE_LICENSE"
 				}));
 				// Unsubscribing here is the only way this tick stops. Each received card adds it
-				// again, so two cards arriving before a hide leave it subscribed twice.
+				// once, taking off a subscription still held from an earlier card.
 				Tick -= DisplayIdTick;
 			}
 
@@ -273,6 +273,7 @@ namespace Solvario.Fivem.ShowId.Client
 
 			// The tick is hooked before the headshot await so that the hide key works while the
 			// picture loads.
+			Tick -= DisplayIdTick;
 			Tick += DisplayIdTick;
 
 			var headshotDict = await GetHeadshot(player.Character);
@@ -303,6 +304,7 @@ namespace Solvario.Fivem.ShowId.Client
 			if(badge == null || !Entity.Exists(ClientPed))
 				return;
 
+			Tick -= DisplayIdTick;
 			Tick += DisplayIdTick;
 
 			var headshotDict = await GetHeadshot(player.Character);
