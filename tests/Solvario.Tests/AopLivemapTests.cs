@@ -92,13 +92,15 @@ namespace Solvario.Tests
             Assert.DoesNotContain(stage.BackendLines, l => l.StartsWith("livemap:"));
         }
 
-        [Fact]
-        public void LivemapStopsTryingWhenUnauthorized()
+        [Theory]
+        [InlineData("melnorocad_api_key", "wrong-key", "Invalid API key")]
+        [InlineData("melnorocad_service_name", "nosuch", "Unknown service nosuch")]
+        public void LivemapStopsTryingWhenUnauthorized(string convar, string value, string reason)
         {
-            using var stage = new Stage(config: Config("melnorocad_api_key", "wrong-key"));
+            using var stage = new Stage(config: Config(convar, value));
 
             stage.WaitForBackend("livemap: refused");
-            stage.Host.WaitForLine("[server] LIVEMAP: Unauthorized: [\"Invalid API key\"]");
+            stage.Host.WaitForLine($"[server] LIVEMAP: Unauthorized: [\"{reason}\"]");
             System.Threading.Thread.Sleep(5000); // reconnection delay is 2 s of wall time
             Assert.Single(stage.BackendLines, l => l.StartsWith("livemap:"));
         }
