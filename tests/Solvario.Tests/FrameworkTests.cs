@@ -76,7 +76,7 @@ namespace Solvario.Tests
         {
             using var stage = new Stage();
 
-            var created = stage.Run("player 1", "nui framework createNewCharacter {\"firstName\":\"Ann\",\"lastName\":\"Lee\",\"gender\":\"Female\",\"money\":\"1000\",\"deptId\":\"4\",\"dob\":\"03/15/1995\"}");
+            var created = stage.Run("player 1", "nui framework createNewCharacter {\"firstName\":\"Ann\",\"lastName\":\"Lee\",\"gender\":\"F\",\"money\":\"1000\",\"deptId\":\"4\",\"dob\":\"03/15/1995\"}");
             stage.WaitForBackend("POST /api/character/create 201 (character 5 Ann Lee)");
             Assert.Contains(Nui + "{\"type\":\"FRAMEWORK_SUCCESS_MESSAGE\",\"message\":\"Character successfully saved\"}", created);
             JObject page = LastScreen(stage, 1);
@@ -98,7 +98,7 @@ namespace Solvario.Tests
             TimeZoneInfo.ClearCachedData();
             try
             {
-                lines = stage.Run("player 1", "nui framework editExistingChar {\"firstName\":\"Janet\",\"lastName\":\"Doe\",\"gender\":\"Female\",\"deptId\":\"4\",\"dob\":\"05/20/1991\",\"charid\":\"1\"}");
+                lines = stage.Run("player 1", "nui framework editExistingChar {\"firstName\":\"Janet\",\"lastName\":\"Doe\",\"gender\":\"F\",\"deptId\":\"4\",\"dob\":\"05/20/1991\",\"charid\":\"1\"}");
             }
             finally
             {
@@ -113,8 +113,8 @@ namespace Solvario.Tests
         }
 
         [Theory]
-        [InlineData("createNewCharacter {\"firstName\":\"A\",\"lastName\":\"B\",\"gender\":\"Male\",\"money\":\"0\",\"deptId\":\"4\"}")]
-        [InlineData("editExistingChar {\"firstName\":\"A\",\"lastName\":\"B\",\"gender\":\"Male\",\"deptId\":\"4\",\"dob\":\"05/20/1991\"}")]
+        [InlineData("createNewCharacter {\"firstName\":\"A\",\"lastName\":\"B\",\"gender\":\"M\",\"money\":\"0\",\"deptId\":\"4\"}")]
+        [InlineData("editExistingChar {\"firstName\":\"A\",\"lastName\":\"B\",\"gender\":\"M\",\"deptId\":\"4\",\"dob\":\"05/20/1991\"}")]
         [InlineData("deleteCharacter {}")]
         public void F3_F4_F5_AMissingFieldGivesTheErrorMessageAndNoRequest(string post)
         {

@@ -88,7 +88,7 @@ namespace Solvario.Tests
                 Assert.Contains($"[p1 notify] ~o~Fake ID\\nName: {l["FirstName"]} {l["LastName"]}", stage.Seen("[p1 notify]", mark).Single());
                 Assert.Matches(new Regex(@"^\d{10}$"), (string)l["DisplayId"]);
                 Assert.Matches(new Regex(@"^A0000\d{4}$"), (string)l["LicenseId"]);
-                Assert.Equal("Female", (string)l["Gender"]);
+                Assert.Equal("F", (string)l["Gender"]);
                 DateTime dob = (DateTime)l["Dob"], issued = (DateTime)l["Issued"], expires = (DateTime)l["Expires"];
                 Assert.True(dob.Year == 1990 && dob.Month <= 11 && dob.Day <= 27);
                 Assert.InRange(issued.Year, DateTime.Now.Year - 7, DateTime.Now.Year - 1);
