@@ -594,6 +594,8 @@ namespace Solvario.Fivem.Framework.Properties.Client
                 _isPreviewingProperty = false;
 
                 Tick -= InstancingTick;
+                // Without the tick nothing would show again the players it concealed.
+                foreach (var plyr in Players) NetworkConcealPlayer(plyr.Handle, false, false);
             }
             catch (Exception e)
             {
@@ -785,6 +787,8 @@ namespace Solvario.Fivem.Framework.Properties.Client
                 // A handler that is not registered is ignored on removal, so the earlier removal
                 // in the preview branch does no harm.
                 Tick -= InstancingTick;
+                // Without the tick nothing would show again the players it concealed.
+                foreach (var plyr in Players) NetworkConcealPlayer(plyr.Handle, false, false);
 
                 // Fade in
                 Screen.Fading.FadeIn(500);
