@@ -579,11 +579,9 @@ namespace Solvario.Fivem.Framework.Properties.Client
                     var coords = new Vector3(property.Coordinate.X, property.Coordinate.Y, property.Coordinate.Z);
                     RemoveIpl(property.PropertyIPL);
                     DisableInterior(GetInteriorAtCoords(coords.X, coords.Y, coords.Z), true);
-
-                    // The server exit event is sent only for IPL properties here, unlike
-                    // ExitProperty, which always sends it outside preview.
-                    TriggerServerEvent("PD:Server:Properties:ExitProperty");
                 }
+
+                TriggerServerEvent("PD:Server:Properties:ExitProperty");
 
                 // Remove invited players data
                 _invitedPlayers.Clear();
