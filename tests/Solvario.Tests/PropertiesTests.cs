@@ -8,15 +8,13 @@ using Xunit;
 namespace Solvario.Tests
 {
     /// <summary>
-    /// Properties (jobs P1-P8): the client 006 with its menus, the server 002 and the framework's
-    /// property handlers, played on the Host against the backend stand-in. Seed: address 1 holds
-    /// Apartment 1A (Jane Doe's, ownership 1) and Penthouse 1B (IPL); address 2 holds Garage 2A (200).
+    /// Properties (P1-P8) on the Host. Seed: address 1 holds Apartment 1A (Jane Doe's, ownership 1)
+    /// and Penthouse 1B (IPL); address 2 holds Garage 2A (200).
     /// </summary>
     public class PropertiesTests
     {
         private const string Address1 = "pos 160 -1030 29.37";
         private const string Address2 = "pos 165 -1025 29.37";
-        private const string Apartment1A = "pos 266.1 -1007.6 -101";
 
         // Plays the character the framework listed for that player, entering an ownership if given.
         private static void Play(Stage stage, int player, int characterId, string ownershipId = "")
@@ -124,7 +122,7 @@ namespace Solvario.Tests
                 Play(stage, 1, 1);
                 stage.Run(Address1, "wait 2000", "press E", "menu 0");
             }
-            var lines = stage.Run("wait 2000");
+            stage.Run("wait 2000");
             Assert.Contains("[p1 pos] (266.10, -1007.60, -101.00) heading 0", stage.Host.Lines);
             Assert.Contains("[p1 screen] faded in", stage.Host.Lines);
             Assert.True(BobHidden(stage));
