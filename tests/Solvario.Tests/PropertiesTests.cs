@@ -1,6 +1,7 @@
 using System.Linq;
 using System.Net.Http;
 using System.Text;
+using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -134,14 +135,14 @@ namespace Solvario.Tests
         }
 
         [Fact]
-        public void SeveralOwnedPropertiesAtAnAddressAreChosenFrom()
+        public async Task SeveralOwnedPropertiesAtAnAddressAreChosenFrom()
         {
             using var stage = new Stage();
             using (var http = new HttpClient())
             {
                 http.DefaultRequestHeaders.Add("X-SELTARIA-FIVEMKEY", "dev-api-key");
                 var body = new StringContent("{\"PropertyId\":2,\"CharacterId\":1}", Encoding.UTF8, "application/json");
-                Assert.True(http.PostAsync("http://127.0.0.1:5000/api/property/ownership", body).Result.IsSuccessStatusCode);
+                Assert.True((await http.PostAsync("http://127.0.0.1:5000/api/property/ownership", body)).IsSuccessStatusCode);
             }
             Play(stage, 1, 1);
             stage.Run(Address1, "wait 2000");
