@@ -65,7 +65,7 @@ namespace Solvario.Tests
         {
             using var stage = new Stage();
             Play(stage, 1, 1);
-            stage.Run(Address1, "wait 2000");
+            Assert.Contains("[p1 help] Press ~INPUT_CONTEXT~ to interact with this property", stage.Run("pos 161.8 -1030 29.37", "wait 2000"));
 
             Assert.Contains("[p1 menu] 1 Pillbox Hill Apartments: 0) Enter Your Property 1) Owned Properties [→→→] 2) Available Properties [→→→] 3) Visit Property [→→→] 4) ~r~Close Menu~s~", stage.Run("press E"));
             Assert.Contains("[p1 menu] Manage Properties: 0) Apartment 1A [→→→] 1) ~o~Go Back~s~", stage.Run("menu 1"));

@@ -152,11 +152,11 @@ namespace Solvario.Fivem.Framework.Properties.Client
 
                 var pedPos = ped.Position;
 
-                // Only addresses within 1.5 m count. The order is descending by distance, so when
+                // Only addresses within 2 m (where the interact prompt shows) count. The order is descending by distance, so when
                 // several qualify the farthest of them is kept; OpenPropertyMenu recomputes the
                 // nearest one before use.
                 _nearestAddress = _addresses
-                .Where(a => Vector3.Distance(pedPos, new Vector3(a.Coordinate.X, a.Coordinate.Y, a.Coordinate.Z)) <= 1.5f)
+                .Where(a => Vector3.Distance(pedPos, new Vector3(a.Coordinate.X, a.Coordinate.Y, a.Coordinate.Z)) <= 2.0f)
                 .OrderByDescending(a => Vector3.Distance(pedPos, new Vector3(a.Coordinate.X, a.Coordinate.Y, a.Coordinate.Z)))
                 .FirstOrDefault();
 
