@@ -53,6 +53,8 @@ namespace Solvario.Tests
 
             Play(stage, 1, 1);
             Assert.Contains("[p1 blip] #10 Owned Property sprite Safehouse colour Blue at (160.00, -1030.00, 29.37)", stage.Host.Lines);
+            Assert.Contains("[p1 marker] VerticalCylinder (160.00, -1030.00, 29.37) rgba(0,255,0,150); VerticalCylinder (165.00, -1025.00, 29.37) rgba(0,100,255,150)", stage.Host.Lines);
+            Assert.Contains("[p1 marker] (none)", stage.Run("pos 300 -1030 29.37", "wait 2000"));
             Assert.Contains("[p1 help] Press ~INPUT_CONTEXT~ to interact with this property", stage.Run(Address1, "wait 2000"));
 
             int mark = stage.Host.LineCount;
