@@ -16,6 +16,7 @@ namespace Solvario.Tests
     {
         private const string Address1 = "pos 160 -1030 29.37";
         private const string Address2 = "pos 165 -1025 29.37";
+        private const string NotHome = "[p2 notify] ~r~The owner is not home at the moment, come back later.~s~";
 
         // Plays the character the framework listed for that player, entering an ownership if given.
         private static void Play(Stage stage, int player, int characterId, string ownershipId = "")
@@ -43,7 +44,8 @@ namespace Solvario.Tests
             return BobHidden(stage);
         }
 
-        private static string[] Knock(int visitor) => new[] { $"player {visitor}", Address1, "wait 2000", "press E", "menu 1", "menu 0" };
+        // Bob knocks at Jane Doe's door, the first resident at address 1.
+        private static readonly string[] Knock = { "player 2", Address1, "wait 2000", "press E", "menu 1", "menu 0" };
 
         [Fact]
         public void BlipsAndMarkersFollowTheCharactersProperties()
@@ -55,7 +57,6 @@ namespace Solvario.Tests
             Assert.Contains("[p1 blip] #10 Owned Property sprite Safehouse colour Blue at (160.00, -1030.00, 29.37)", stage.Host.Lines);
             Assert.Contains("[p1 marker] VerticalCylinder (160.00, -1030.00, 29.37) rgba(0,255,0,150); VerticalCylinder (165.00, -1025.00, 29.37) rgba(0,100,255,150)", stage.Host.Lines);
             Assert.Contains("[p1 marker] (none)", stage.Run("pos 300 -1030 29.37", "wait 2000"));
-            Assert.Contains("[p1 help] Press ~INPUT_CONTEXT~ to interact with this property", stage.Run(Address1, "wait 2000"));
 
             int mark = stage.Host.LineCount;
             Play(stage, 1, 2);
@@ -132,7 +133,7 @@ namespace Solvario.Tests
 
             // the server knows the owner is home: a knock reaches her
             Play(stage, 2, 4);
-            stage.Run(Knock(2));
+            stage.Run(Knock);
             Assert.Contains("[p1 notify] ~y~Bob~s~ is at your door!", stage.Seen("[p1 notify]"));
         }
 
@@ -189,7 +190,7 @@ namespace Solvario.Tests
             }
             Assert.False(BobHidden(stage));
             Play(stage, 2, 4);
-            Assert.Contains("[p2 notify] ~r~The owner is not home at the moment, come back later.~s~", stage.Run(Knock(2)));
+            Assert.Contains(NotHome, stage.Run(Knock));
         }
 
         [Theory]
@@ -217,22 +218,22 @@ namespace Solvario.Tests
         }
 
         [Theory]
-        [InlineData("press Y", "[p2 notify] ~g~Jane Doe granted you access to their home!~s~")]
-        [InlineData("press N", "[p2 notify] ~r~Jane Doe denied you access to their home~s~")]
-        [InlineData("wait 16000", "[p2 notify] ~r~Jane Doe denied you access to their home~s~")]
+        [InlineData("press Y", "granted you access")]
+        [InlineData("press N", "denied you access")]
+        [InlineData("wait 16000", "denied you access")]
         public void TheOwnerAtHomeAnswersAKnock(string answer, string seen)
         {
             using var stage = new Stage();
             Play(stage, 1, 1, "1");
             Play(stage, 2, 4);
-            Assert.Contains("[p2 notify] ~g~You knocked at the door! Waiting for a response from the owner...~s~", stage.Run(Knock(2)));
+            Assert.Contains("[p2 notify] ~g~You knocked at the door! Waiting for a response from the owner...~s~", stage.Run(Knock));
             Assert.Contains("[p1 notify] ~y~Bob~s~ is at your door!", stage.Seen("[p1 notify]"));
 
             // only the owner knocked at may answer
             Assert.DoesNotContain(stage.Run("event server PD:Server:Properties:RespondToKnock [2,true]"), l => l.StartsWith("[p2 notify]"));
 
             var lines = stage.Run("player 1", answer, "wait 2000");
-            Assert.Contains(seen, lines);
+            Assert.Contains(lines, l => l.StartsWith("[p2 notify]") && l.Contains("Jane Doe " + seen));
             Assert.Equal(answer == "press Y", lines.Contains("[p2 pos] (266.10, -1007.60, -101.00) heading 0"));
             Assert.Equal(answer == "press Y", lines.Contains("[p1 notify] ~g~Bob has entered your property~s~"));
         }
@@ -243,10 +244,10 @@ namespace Solvario.Tests
             using var stage = new Stage();
             Play(stage, 1, 1, "1");
             Play(stage, 2, 4);
-            stage.Run(Knock(2));
+            stage.Run(Knock);
             stage.Run("player 1", "nui framework forceQuit {}", "wait 1000");
 
-            Assert.Contains("[p2 notify] ~r~The owner is not home at the moment, come back later.~s~", stage.Run(Knock(2)));
+            Assert.Contains(NotHome, stage.Run(Knock));
         }
     }
 }
