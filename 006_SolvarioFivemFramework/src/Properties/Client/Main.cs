@@ -152,9 +152,9 @@ namespace Solvario.Fivem.Framework.Properties.Client
 
                 var pedPos = ped.Position;
 
-                // Only addresses within 2 m (where the interact prompt shows) count. The order is descending by distance, so when
-                // several qualify the farthest of them is kept; OpenPropertyMenu recomputes the
-                // nearest one before use.
+                // Only addresses within 2 m (where the interact prompt shows) count. The order is
+                // descending by distance, so when several qualify the farthest of them is kept;
+                // OpenPropertyMenu recomputes the nearest one before use.
                 _nearestAddress = _addresses
                 .Where(a => Vector3.Distance(pedPos, new Vector3(a.Coordinate.X, a.Coordinate.Y, a.Coordinate.Z)) <= 2.0f)
                 .OrderByDescending(a => Vector3.Distance(pedPos, new Vector3(a.Coordinate.X, a.Coordinate.Y, a.Coordinate.Z)))
