@@ -152,11 +152,11 @@ namespace Solvario.Fivem.Framework.Properties.Client
 
                 var pedPos = ped.Position;
 
-                // Only addresses within 1.5 m count. The order is descending by distance, so when
-                // several qualify the farthest of them is kept; OpenPropertyMenu recomputes the
-                // nearest one before use.
+                // Only addresses within 2 m (where the interact prompt shows) count. The order is
+                // descending by distance, so when several qualify the farthest of them is kept;
+                // OpenPropertyMenu recomputes the nearest one before use.
                 _nearestAddress = _addresses
-                .Where(a => Vector3.Distance(pedPos, new Vector3(a.Coordinate.X, a.Coordinate.Y, a.Coordinate.Z)) <= 1.5f)
+                .Where(a => Vector3.Distance(pedPos, new Vector3(a.Coordinate.X, a.Coordinate.Y, a.Coordinate.Z)) <= 2.0f)
                 .OrderByDescending(a => Vector3.Distance(pedPos, new Vector3(a.Coordinate.X, a.Coordinate.Y, a.Coordinate.Z)))
                 .FirstOrDefault();
 
@@ -579,11 +579,9 @@ namespace Solvario.Fivem.Framework.Properties.Client
                     var coords = new Vector3(property.Coordinate.X, property.Coordinate.Y, property.Coordinate.Z);
                     RemoveIpl(property.PropertyIPL);
                     DisableInterior(GetInteriorAtCoords(coords.X, coords.Y, coords.Z), true);
-
-                    // The server exit event is sent only for IPL properties here, unlike
-                    // ExitProperty, which always sends it outside preview.
-                    TriggerServerEvent("PD:Server:Properties:ExitProperty");
                 }
+
+                TriggerServerEvent("PD:Server:Properties:ExitProperty");
 
                 // Remove invited players data
                 _invitedPlayers.Clear();
@@ -594,6 +592,8 @@ namespace Solvario.Fivem.Framework.Properties.Client
                 _isPreviewingProperty = false;
 
                 Tick -= InstancingTick;
+                // Without the tick nothing would show again the players it concealed.
+                foreach (var plyr in Players) NetworkConcealPlayer(plyr.Handle, false, false);
             }
             catch (Exception e)
             {
@@ -785,6 +785,8 @@ namespace Solvario.Fivem.Framework.Properties.Client
                 // A handler that is not registered is ignored on removal, so the earlier removal
                 // in the preview branch does no harm.
                 Tick -= InstancingTick;
+                // Without the tick nothing would show again the players it concealed.
+                foreach (var plyr in Players) NetworkConcealPlayer(plyr.Handle, false, false);
 
                 // Fade in
                 Screen.Fading.FadeIn(500);
