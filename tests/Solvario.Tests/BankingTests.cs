@@ -23,19 +23,10 @@ namespace Solvario.Tests
 
         private static string Cash(int cash, int player = 1) => $"[p{player} nui banking] {{\"type\":\"UPDATE_CASH\",\"cash\":{cash}.0}}";
 
-        /// <summary>Picks the character on the framework page sent at start, as the player would.</summary>
-        private static void PlayAs(Stage stage, int player, int characterId)
-        {
-            string line = stage.Seen($"[p{player} nui framework] {{\"type\":\"CORE_SEND_CHARACTERS_AND_DATA\"").Last();
-            var character = JObject.Parse(line.Substring(line.IndexOf('{')))["framework_user"].First(c => (int)c["CharacterId"] == characterId);
-            var body = new JObject { ["json"] = character.ToString(Formatting.None), ["ownershipId"] = "", ["xPos"] = "0", ["yPos"] = "0", ["zPos"] = "0" };
-            stage.Run($"player {player}", "nui framework spawnAsAt " + body.ToString(Formatting.None));
-        }
-
         private static Stage AsJane(params string[] lines)
         {
             var stage = new Stage();
-            PlayAs(stage, 1, 1);
+            stage.PlayAs(1, 1);
             stage.Run(lines);
             return stage;
         }
@@ -62,7 +53,7 @@ namespace Solvario.Tests
             using var stage = new Stage();
             Assert.DoesNotContain(stage.Run("player 1", place, "wait 2000"), l => l.StartsWith("[p1 help]")); // no character yet
             int mark = stage.Host.LineCount;
-            PlayAs(stage, 1, 1);
+            stage.PlayAs(1, 1);
             stage.Run("wait 2000");
             Assert.Contains("[p1 help] Press ~INPUT_CONTEXT~ " + help, stage.Seen("[p1 help]", mark));
 
@@ -154,7 +145,7 @@ namespace Solvario.Tests
         public void B10_ClientAddsTheRankSalaryAndSaysSo(int characterId, string message, int cash)
         {
             using var stage = new Stage();
-            PlayAs(stage, 1, characterId);
+            stage.PlayAs(1, characterId);
 
             var lines = stage.Run("event client PD:Client:GiveSalary []");
             Assert.Contains("[p1 chat] <FrameworkChatMsgGreen> You received your hourly salary of " + message, lines);
@@ -202,8 +193,8 @@ namespace Solvario.Tests
         public void B11_GiveCashBetweenNearbyPlayersAndItsRefusals(string before, string command, string message)
         {
             using var stage = new Stage();
-            PlayAs(stage, 2, 4);
-            PlayAs(stage, 1, 1);
+            stage.PlayAs(2, 4);
+            stage.PlayAs(1, 1);
             stage.Run(before ?? "wait 0", "wait 2000");
 
             var lines = stage.Run(command);

@@ -56,7 +56,7 @@ namespace Solvario.Tests
         {
             using var stage = new Stage();
 
-            var lines = PlayAs(stage, 1, 1, x: "195.17", y: "-933.77", z: "30.69");
+            var lines = stage.PlayAs(1, 1, x: "195.17", y: "-933.77", z: "30.69");
 
             Assert.Contains("[p1 chat] <FrameworkChatMsgGrey> You are now playing as Jane Doe (CIV)", lines);
             Assert.Contains("[p1 nui banking] {\"type\":\"UPDATE_CASH\",\"cash\":500.0}", lines); // CharacterChanged reached banking
@@ -67,7 +67,7 @@ namespace Solvario.Tests
             Assert.Equal(("1", "4", "4", "\"Jane Doe\""), (bag["CharacterId"], bag["DepartmentId"], bag["DepartmentType"], bag["CharacterName"]));
 
             stage.Run("/framework");
-            Assert.Contains("[p1 pos] (266.10, -1007.60, -101.00) heading 0", PlayAs(stage, 1, 1, ownershipId: "1"));
+            Assert.Contains("[p1 pos] (266.10, -1007.60, -101.00) heading 0", stage.PlayAs(1, 1, ownershipId: "1"));
             stage.WaitForBackend("GET /api/property/ownerships/1 200");
         }
 
@@ -135,7 +135,7 @@ namespace Solvario.Tests
             stage.Run("player 1", "nui framework saveSettings {\"cloud\":\"false\"}", "/framework", "/framework");
 
             Assert.False((bool)LastScreen(stage, 1)["settings"]["IsCloudSpawningEnabled"]);
-            var lines = PlayAs(stage, 1, 1, x: "195.17", y: "-933.77", z: "30.69");
+            var lines = stage.PlayAs(1, 1, x: "195.17", y: "-933.77", z: "30.69");
             Assert.Contains("[p1 pos] (195.17, -933.77, 30.69) heading 0", lines);
             Assert.DoesNotContain("[p1 screen] switched out", lines);
         }
@@ -185,7 +185,7 @@ namespace Solvario.Tests
         public void F12_OtherResourcesGetTheCurrentCharacter()
         {
             using var stage = new Stage();
-            PlayAs(stage, 1, 2);
+            stage.PlayAs(1, 2);
 
             var (exported, sent) = stage.Host.Query(() =>
             {
@@ -235,22 +235,14 @@ namespace Solvario.Tests
         public void F15_CashUpdateReachesOnlyThePlayerPlayingTheCharacter()
         {
             using var stage = new Stage();
-            PlayAs(stage, 1, 1);
-            PlayAs(stage, 2, 4);
+            stage.PlayAs(1, 1);
+            stage.PlayAs(2, 4);
 
             var lines = stage.Run("event local PD:Server:UpdateCharacterCash [4,-10]");
 
             stage.WaitForBackend("PUT /api/economy/cash/update/4/-10 200 (character 4 cash 290)");
             Assert.Contains("[p2 nui banking] {\"type\":\"UPDATE_CASH\",\"cash\":290.0}", lines);
             Assert.DoesNotContain(lines, l => l.StartsWith("[p1 nui banking]"));
-        }
-
-        /// <summary>The page's Play button: the character as the page got it, and where to spawn.</summary>
-        private static IReadOnlyList<string> PlayAs(Stage stage, int player, int characterId, string ownershipId = "", string x = "0.0", string y = "0.0", string z = "0.0")
-        {
-            JToken character = LastScreen(stage, player)["framework_user"].First(c => (int)c["CharacterId"] == characterId);
-            var body = new JObject { ["json"] = character.ToString(Formatting.None), ["ownershipId"] = ownershipId, ["xPos"] = x, ["yPos"] = y, ["zPos"] = z };
-            return stage.Run($"player {player}", "nui framework spawnAsAt " + body.ToString(Formatting.None));
         }
 
         private static JObject LastScreen(Stage stage, int player)

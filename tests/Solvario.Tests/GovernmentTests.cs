@@ -20,15 +20,6 @@ namespace Solvario.Tests
         private static JObject Json(string line) => JsonConvert.DeserializeObject<JObject>(line.Substring(line.IndexOf('{')),
             new JsonSerializerSettings { DateParseHandling = DateParseHandling.None });
 
-        // Plays player N as character id, as the framework page listed it at start.
-        private static void PlayAs(Stage stage, int player, int id)
-        {
-            string list = stage.Seen($"[p{player} nui framework] {{\"type\":\"CORE_SEND_CHARACTERS_AND_DATA\"").First();
-            var character = Json(list)["framework_user"].First(c => (int)c["CharacterId"] == id);
-            var body = new { json = character.ToString(Formatting.None), ownershipId = "", xPos = "0", yPos = "0", zPos = "0" };
-            stage.Run($"player {player}", "nui framework spawnAsAt " + JsonConvert.SerializeObject(body));
-        }
-
         // The character of the last DMV_OPEN_UI the player's page got from the mark on.
         private static JObject Shown(Stage stage, int mark, int player = 1)
         {
@@ -46,7 +37,7 @@ namespace Solvario.Tests
         public void G1_EachCommandOpensThePortalWithTheCivilian()
         {
             using var stage = new Stage();
-            PlayAs(stage, 1, 1);
+            stage.PlayAs(1, 1);
 
             foreach (string command in new[] { "/dmv", "/gov", "/government", "/licenses" })
             {
@@ -66,7 +57,7 @@ namespace Solvario.Tests
             var lines = stage.Run("player 1", "/dmv");
             Assert.Contains(lines, l => l.StartsWith(Refused));
 
-            PlayAs(stage, 1, 2);
+            stage.PlayAs(1, 2);
             int mark = stage.Host.LineCount;
             lines = stage.Run("/gov");
             Assert.Contains(lines, l => l.StartsWith(Refused));
@@ -77,7 +68,7 @@ namespace Solvario.Tests
         public void G2_RegistersTheCurrentVehicleAndRefusesATakenPlate()
         {
             using var stage = new Stage();
-            PlayAs(stage, 1, 1);
+            stage.PlayAs(1, 1);
             int mark = stage.Host.LineCount;
             stage.Run("/dmv", "vehicle sultan SUL123 Sedans MetallicRed", Current);
 
@@ -96,7 +87,7 @@ namespace Solvario.Tests
         public void G2_RefusesNoVehicleABlacklistedClassAndOorIInThePlate()
         {
             using var stage = new Stage();
-            PlayAs(stage, 1, 1);
+            stage.PlayAs(1, 1);
             stage.Run("/dmv");
             var cases = new[]
             {
@@ -120,7 +111,7 @@ namespace Solvario.Tests
         public void G3_RegistersAVehicleByHandAsStolen()
         {
             using var stage = new Stage();
-            PlayAs(stage, 1, 1);
+            stage.PlayAs(1, 1);
             int mark = stage.Host.LineCount;
             stage.Run("/dmv", "nui government registerVehicleManually {\"plate\":\"AB12CDE\"," + BlueAdder + "\"stolen\":\"true\"}");
 
@@ -143,7 +134,7 @@ namespace Solvario.Tests
         public void BadFieldsAreRefusedBeforeTheApi(string name, string body, string message)
         {
             using var stage = new Stage();
-            PlayAs(stage, 1, 1);
+            stage.PlayAs(1, 1);
             int mark = stage.Host.LineCount;
             var lines = stage.Run("/dmv", $"nui government {name} {body}");
 
@@ -156,7 +147,7 @@ namespace Solvario.Tests
         public void G4_EditsAVehicleAndRefusesATakenPlate()
         {
             using var stage = new Stage();
-            PlayAs(stage, 1, 1);
+            stage.PlayAs(1, 1);
             stage.Run("/dmv", "nui government registerVehicleManually " + Adder);
             int mark = stage.Host.LineCount;
             stage.Run("nui government editVehicle {\"vehicleId\":\"1\",\"plate\":\"XY34ZZZ\",\"colour\":\"Green\",\"model\":\"BLISTA\",\"stolen\":\"true\"}");
@@ -176,7 +167,7 @@ namespace Solvario.Tests
         public void G5_DeletesAVehicle()
         {
             using var stage = new Stage();
-            PlayAs(stage, 1, 1);
+            stage.PlayAs(1, 1);
             int mark = stage.Host.LineCount;
             var lines = stage.Run("/dmv", "nui government deleteVehicle {\"vehicleId\":\"1\"}");
 
@@ -189,7 +180,7 @@ namespace Solvario.Tests
         public void G6_CreatesADriversLicenseAndRaisesCharacterChanged()
         {
             using var stage = new Stage();
-            PlayAs(stage, 2, 4);
+            stage.PlayAs(2, 4);
             int mark = stage.Host.LineCount;
             stage.Run("/dmv", "nui government createLicense {}");
 
@@ -205,7 +196,7 @@ namespace Solvario.Tests
         public void G6_AFailedCreationShowsTheErrorAndAddsNothing()
         {
             using var stage = new Stage();
-            PlayAs(stage, 1, 1);
+            stage.PlayAs(1, 1);
             // The character is deleted (F5) while being played, so the API refuses the license.
             stage.Run("nui framework deleteCharacter {\"charid\":\"1\"}");
             stage.WaitForBackend("DELETE /api/character/delete/1");
@@ -220,7 +211,7 @@ namespace Solvario.Tests
         public void G7_ChangesTheStateAndDatesOfTheEditedLicense()
         {
             using var stage = new Stage();
-            PlayAs(stage, 1, 1);
+            stage.PlayAs(1, 1);
             // A second license, so that the edit must find the license by its id.
             stage.Run("/dmv", "nui government createLicense {}");
             int mark = stage.Host.LineCount;
@@ -239,7 +230,7 @@ namespace Solvario.Tests
         public void G8_ClosesThePortal()
         {
             using var stage = new Stage();
-            PlayAs(stage, 1, 1);
+            stage.PlayAs(1, 1);
             stage.Run("/dmv");
             var lines = stage.Run("nui government closeUI {}");
 

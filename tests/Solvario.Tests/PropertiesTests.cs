@@ -18,15 +18,6 @@ namespace Solvario.Tests
         private const string Address2 = "pos 165 -1025 29.37";
         private const string NotHome = "[p2 notify] ~r~The owner is not home at the moment, come back later.~s~";
 
-        // Plays the character the framework listed for that player, entering an ownership if given.
-        private static void Play(Stage stage, int player, int characterId, string ownershipId = "")
-        {
-            string sent = stage.Host.Lines.Last(l => l.StartsWith($"[p{player} nui framework] {{\"type\":\"CORE_SEND_CHARACTERS_AND_DATA\""));
-            var character = JObject.Parse(sent.Substring(sent.IndexOf('{')))["framework_user"].First(c => (int)c["CharacterId"] == characterId);
-            var body = new JObject { ["json"] = character.ToString(Formatting.None), ["ownershipId"] = ownershipId, ["xPos"] = "0", ["yPos"] = "0", ["zPos"] = "0" };
-            stage.Run($"player {player}", "nui framework spawnAsAt " + body.ToString(Formatting.None));
-        }
-
         // Whether player 1 has Bob concealed, from the last change printed.
         private static bool BobHidden(Stage stage) => stage.Seen("[p1 conceal] Bob").LastOrDefault()?.EndsWith("hidden") ?? false;
 
@@ -53,13 +44,13 @@ namespace Solvario.Tests
             using var stage = new Stage();
             Assert.Contains("[p1 blip] #10 Property sprite 350 colour White at (160.00, -1030.00, 29.37)", stage.Host.Lines);
 
-            Play(stage, 1, 1);
+            stage.PlayAs(1, 1);
             Assert.Contains("[p1 blip] #10 Owned Property sprite Safehouse colour Blue at (160.00, -1030.00, 29.37)", stage.Host.Lines);
             Assert.Contains("[p1 marker] VerticalCylinder (160.00, -1030.00, 29.37) rgba(0,255,0,150); VerticalCylinder (165.00, -1025.00, 29.37) rgba(0,100,255,150)", stage.Host.Lines);
             Assert.Contains("[p1 marker] (none)", stage.Run("pos 300 -1030 29.37", "wait 2000"));
 
             int mark = stage.Host.LineCount;
-            Play(stage, 1, 2);
+            stage.PlayAs(1, 2);
             Assert.Contains("[p1 blip] #10 Property sprite 350 colour White at (160.00, -1030.00, 29.37)", stage.Seen("[p1 blip]", mark));
         }
 
@@ -67,7 +58,7 @@ namespace Solvario.Tests
         public void TheMenuAtAnAddressListsOwnedAvailableAndResidents()
         {
             using var stage = new Stage();
-            Play(stage, 1, 1);
+            stage.PlayAs(1, 1);
             Assert.Contains("[p1 help] Press ~INPUT_CONTEXT~ to interact with this property", stage.Run("pos 161.8 -1030 29.37", "wait 2000"));
 
             Assert.Contains("[p1 menu] 1 Pillbox Hill Apartments: 0) Enter Your Property 1) Owned Properties [→→→] 2) Available Properties [→→→] 3) Visit Property [→→→] 4) ~r~Close Menu~s~", stage.Run("press E"));
@@ -81,7 +72,7 @@ namespace Solvario.Tests
         public void BuyingTakesThePriceAndSellingGivesThreeQuartersBack()
         {
             using var stage = new Stage();
-            Play(stage, 2, 4);
+            stage.PlayAs(2, 4);
             stage.Run(Address2, "wait 2000", "press E", "menu 0", "menu 0", "menu 1");
             var bought = stage.Run("menu 0");
             Assert.Contains("[p2 notify] ~g~Successfully purchased Garage 2A~s~", bought);
@@ -103,7 +94,7 @@ namespace Solvario.Tests
         public void NoPurchaseWithoutTheCashOrTheConfirmation(string property, string seen)
         {
             using var stage = new Stage();
-            Play(stage, 2, 4);
+            stage.PlayAs(2, 4);
             stage.Run(property == "Garage 2A" ? Address2 : Address1, "wait 2000", "press E", "menu 0", "menu 0", "menu 1");
             var lines = stage.Run("menu 1", "wait 1000");
             Assert.Contains(lines, l => l.EndsWith(seen));
@@ -119,11 +110,11 @@ namespace Solvario.Tests
             using var stage = new Stage();
             if (fromCharacterScreen)
             {
-                Play(stage, 1, 1, "1");
+                stage.PlayAs(1, 1, "1");
             }
             else
             {
-                Play(stage, 1, 1);
+                stage.PlayAs(1, 1);
                 stage.Run(Address1, "wait 2000", "press E", "menu 0");
             }
             stage.Run("wait 2000");
@@ -132,7 +123,7 @@ namespace Solvario.Tests
             Assert.True(BobHidden(stage));
 
             // the server knows the owner is home: a knock reaches her
-            Play(stage, 2, 4);
+            stage.PlayAs(2, 4);
             stage.Run(Knock);
             Assert.Contains("[p1 notify] ~y~Bob~s~ is at your door!", stage.Seen("[p1 notify]"));
         }
@@ -147,7 +138,7 @@ namespace Solvario.Tests
                 var body = new StringContent("{\"PropertyId\":2,\"CharacterId\":1}", Encoding.UTF8, "application/json");
                 Assert.True((await http.PostAsync("http://127.0.0.1:5000/api/property/ownership", body)).IsSuccessStatusCode);
             }
-            Play(stage, 1, 1);
+            stage.PlayAs(1, 1);
             stage.Run(Address1, "wait 2000");
             Assert.Contains(stage.Run("press E"), l => l.StartsWith("[p1 menu] 1 Pillbox Hill Apartments: 0) Your Properties [→→→] 1) Owned Properties"));
             Assert.Contains("[p1 menu] 1 Pillbox Hill Apartments: 0) Apartment 1A [$25,000] 1) Penthouse 1B [$150,000] 2) ~o~Go Back~s~", stage.Run("menu 0"));
@@ -161,7 +152,7 @@ namespace Solvario.Tests
         public void PreviewingShowsTheInteriorAndReturnsToWhereItStarted()
         {
             using var stage = new Stage();
-            Play(stage, 2, 4);
+            stage.PlayAs(2, 4);
             stage.Run(Address1, "wait 2000", "press E", "menu 0", "menu 1");
             var lines = stage.Run("menu 0", "wait 2000");
             Assert.Contains("[p2 ipl] loaded apa_v_mp_h_01_a", lines);
@@ -179,7 +170,7 @@ namespace Solvario.Tests
         public void LeavingShowsOthersAgainAndTellsTheServer(string leave)
         {
             using var stage = new Stage();
-            Play(stage, 1, 1, "1");
+            stage.PlayAs(1, 1, "1");
             stage.Run("wait 2000");
             Assert.True(BobHidden(stage));
 
@@ -189,7 +180,7 @@ namespace Solvario.Tests
                 Assert.Contains("[p1 pos] (160.00, -1030.00, 29.37) heading 90", lines);
             }
             Assert.False(BobHidden(stage));
-            Play(stage, 2, 4);
+            stage.PlayAs(2, 4);
             Assert.Contains(NotHome, stage.Run(Knock));
         }
 
@@ -200,7 +191,7 @@ namespace Solvario.Tests
         public void InsideAnInstanceOnlyItsPlayersAreSeen(int bobInstance, bool bobPreview, bool hidden)
         {
             using var stage = new Stage();
-            Play(stage, 1, 1, "1");
+            stage.PlayAs(1, 1, "1");
             Assert.True(HidesBobAt(stage, 1002, false));   // another instance
             Assert.Equal(hidden, HidesBobAt(stage, bobInstance, bobPreview));
         }
@@ -211,7 +202,7 @@ namespace Solvario.Tests
         public void APreviewerSeesOutsidersAndPreviewersOnly(int bobInstance, bool bobPreview, bool hidden)
         {
             using var stage = new Stage();
-            Play(stage, 1, 1);
+            stage.PlayAs(1, 1);
             stage.Run(Address1, "wait 2000", "press E", "menu 2", "menu 0", "menu 0");
             Assert.True(HidesBobAt(stage, 1003, false));   // inside an instance
             Assert.Equal(hidden, HidesBobAt(stage, bobInstance, bobPreview));
@@ -224,8 +215,8 @@ namespace Solvario.Tests
         public void TheOwnerAtHomeAnswersAKnock(string answer, string seen)
         {
             using var stage = new Stage();
-            Play(stage, 1, 1, "1");
-            Play(stage, 2, 4);
+            stage.PlayAs(1, 1, "1");
+            stage.PlayAs(2, 4);
             Assert.Contains("[p2 notify] ~g~You knocked at the door! Waiting for a response from the owner...~s~", stage.Run(Knock));
             Assert.Contains("[p1 notify] ~y~Bob~s~ is at your door!", stage.Seen("[p1 notify]"));
 
@@ -242,8 +233,8 @@ namespace Solvario.Tests
         public void ADroppedOwnersInstanceAndKnocksAreCleared()
         {
             using var stage = new Stage();
-            Play(stage, 1, 1, "1");
-            Play(stage, 2, 4);
+            stage.PlayAs(1, 1, "1");
+            stage.PlayAs(2, 4);
             stage.Run(Knock);
             stage.Run("player 1", "nui framework forceQuit {}", "wait 1000");
 

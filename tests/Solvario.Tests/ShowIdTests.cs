@@ -14,27 +14,11 @@ namespace Solvario.Tests
     {
         private const string NoOne = "[p1 notify] ~r~No one found to show your license to.";
 
-        /// <summary>
-        /// Player p plays as the character with that id, from the list the framework sent at start.
-        /// </summary>
-        private static void PlayAs(Stage stage, int p, int characterId)
-        {
-            string line = stage.Seen($"[p{p} nui framework] {{\"type\":\"CORE_SEND_CHARACTERS_AND_DATA\"").First();
-            var character = JObject.Parse(line.Substring(line.IndexOf('{')))["framework_user"]
-                .First(c => (int)c["CharacterId"] == characterId);
-            var body = new JObject
-            {
-                ["json"] = character.ToString(Newtonsoft.Json.Formatting.None),
-                ["ownershipId"] = "", ["xPos"] = "0", ["yPos"] = "0", ["zPos"] = "0",
-            };
-            stage.Run($"player {p}", "nui framework spawnAsAt " + body.ToString(Newtonsoft.Json.Formatting.None));
-        }
-
         private static Stage JaneAndSam()
         {
             var stage = new Stage();
-            PlayAs(stage, 1, 1);
-            PlayAs(stage, 2, 4);
+            stage.PlayAs(1, 1);
+            stage.PlayAs(2, 4);
             stage.Run("player 1");
             return stage;
         }
@@ -101,7 +85,7 @@ namespace Solvario.Tests
         public void ShowBadgeSendsTheOfficersBadge()
         {
             using var stage = new Stage();
-            PlayAs(stage, 1, 2);
+            stage.PlayAs(1, 2);
             int mark = stage.Host.LineCount;
 
             var lines = stage.Run("/showbadge 2");
@@ -139,7 +123,7 @@ namespace Solvario.Tests
         public void RefusalsSendNoCard(int p, int characterId, string commands, string refusal)
         {
             using var stage = new Stage();
-            if (characterId != 0) PlayAs(stage, p, characterId);
+            if (characterId != 0) stage.PlayAs(p, characterId);
             stage.Run($"player {p}");
             int mark = stage.Host.LineCount;
 

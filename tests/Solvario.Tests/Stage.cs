@@ -4,6 +4,8 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using StandIn;
 using Xunit;
 
@@ -55,6 +57,19 @@ namespace Solvario.Tests
         public IReadOnlyList<string> Seen(string prefix, int mark = 0)
         {
             return Host.LinesFrom(mark).Where(l => l.StartsWith(prefix)).ToList();
+        }
+
+        /// <summary>
+        /// The framework page's Play button: player N plays the character with that id, as the
+        /// page last listed it, spawning at the position or entering the ownership given.
+        /// </summary>
+        public IReadOnlyList<string> PlayAs(int player, int characterId, string ownershipId = "", string x = "0.0", string y = "0.0", string z = "0.0")
+        {
+            string list = Host.Lines.Last(l => l.StartsWith($"[p{player} nui framework] {{\"type\":\"CORE_SEND_CHARACTERS_AND_DATA\""));
+            var screen = JsonConvert.DeserializeObject<JObject>(list.Substring(list.IndexOf('{')), new JsonSerializerSettings { DateParseHandling = DateParseHandling.None });
+            JToken character = screen["framework_user"].First(c => (int)c["CharacterId"] == characterId);
+            var body = new JObject { ["json"] = character.ToString(Formatting.None), ["ownershipId"] = ownershipId, ["xPos"] = x, ["yPos"] = y, ["zPos"] = z };
+            return Run($"player {player}", "nui framework spawnAsAt " + body.ToString(Formatting.None));
         }
 
         /// <summary>

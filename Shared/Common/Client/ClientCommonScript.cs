@@ -26,7 +26,7 @@ namespace Solvario.Fivem.Common.Client
 
         protected ClientCommonScript()
         {
-            EventHandlers[CLIENT_CALLBACK_RETURN] += new Action<string, object>((id, value) => _callbacks.Complete(id, value));
+            EventHandlers[CLIENT_CALLBACK_RETURN] += new Action<string, object>((id, value) => _ = _callbacks.Complete(id, value));
         }
 
         /// <summary>

@@ -32,7 +32,7 @@ namespace Solvario.Fivem.Common.Server
                 _httpHelper = httpHelper;
             }
 
-            EventHandlers[SERVER_CALLBACK_RETURN] += new Action<string, object>((id, value) => _callbacks.Complete(id, value));
+            EventHandlers[SERVER_CALLBACK_RETURN] += new Action<string, object>((id, value) => _ = _callbacks.Complete(id, value));
         }
 
         /// <summary>
