@@ -1,10 +1,7 @@
 using System;
-using System.Collections;
 using System.Collections.Concurrent;
 using System.Linq;
 using System.Reflection;
-using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace Solvario.Tests
@@ -176,10 +173,8 @@ namespace Solvario.Tests
 
         private static ConcurrentDictionary<string, DateTime> Paychecks(Stage stage)
         {
-            static object Field(object o, string name) => o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(o);
-            var banking = ((IEnumerable)Field(Field(Field(stage.Host, "Server"), "Runtime"), "Resources")).Cast<object>().Single(r => (string)Field(r, "Name") == "banking");
-            var main = ((IEnumerable)Field(banking, "Scripts")).Cast<object>().Single(s => s.GetType().FullName == "Framework.Banking.Server.Main");
-            return (ConcurrentDictionary<string, DateTime>)Field(main, "_paycheckDict");
+            object main = stage.Script(0, "banking", "Framework.Banking.Server.Main");
+            return (ConcurrentDictionary<string, DateTime>)main.GetType().GetField("_paycheckDict", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(main);
         }
 
         [Theory]

@@ -1,8 +1,6 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using StandIn;
@@ -189,7 +187,7 @@ namespace Solvario.Tests
 
             var (exported, sent) = stage.Host.Query(() =>
             {
-                dynamic banking = Script(stage.Host, 1, "banking");
+                dynamic banking = stage.Script(1, "banking");
                 dynamic fromExport = banking.Exports["framework"].GetCurrentCharacter();
                 dynamic fromEvent = null;
                 BaseScriptOf(banking).GetMethod("TriggerEvent").Invoke(null, new object[] { "GetCurrentCharacter", new object[] { new Action<object>(c => fromEvent = c) } });
@@ -206,7 +204,7 @@ namespace Solvario.Tests
             var answers = new List<string>();
             stage.Host.Query(() =>
             {
-                Script(stage.Host, 0, "aop").EventHandlers.Add("PD:Server:Framework:CB:GetVehicleByPlate", new Action<int, string>((id, vehicle) => answers.Add(id + " " + vehicle)));
+                stage.Script(0, "aop").EventHandlers.Add("PD:Server:Framework:CB:GetVehicleByPlate", new Action<int, string>((id, vehicle) => answers.Add(id + " " + vehicle)));
                 return 0;
             });
 
@@ -249,17 +247,6 @@ namespace Solvario.Tests
         {
             string line = stage.Seen($"[p{player} nui framework] {Screen}").Last();
             return JsonConvert.DeserializeObject<JObject>(line.Substring(line.IndexOf('{')), new JsonSerializerSettings { DateParseHandling = DateParseHandling.None });
-        }
-
-        /// <summary>A script of a running resource on the server (0) or player N's client, as another resource would reach it.</summary>
-        private static dynamic Script(Host host, int side, string resource)
-        {
-            const BindingFlags any = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
-            object s = side == 0 ? typeof(Host).GetField("Server", any).GetValue(host) : ((IDictionary)typeof(Host).GetField("_clients", any).GetValue(host))[side];
-            object runtime = s.GetType().GetField("Runtime").GetValue(s);
-            object res = ((IEnumerable)runtime.GetType().GetField("Resources", any).GetValue(runtime)).Cast<object>()
-                .First(r => (string)r.GetType().GetField("Name").GetValue(r) == resource);
-            return ((IList)res.GetType().GetField("Scripts").GetValue(res))[0];
         }
 
         private static Type BaseScriptOf(object script)

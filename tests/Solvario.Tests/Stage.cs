@@ -1,8 +1,10 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -70,6 +72,19 @@ namespace Solvario.Tests
             JToken character = screen["framework_user"].First(c => (int)c["CharacterId"] == characterId);
             var body = new JObject { ["json"] = character.ToString(Formatting.None), ["ownershipId"] = ownershipId, ["xPos"] = x, ["yPos"] = y, ["zPos"] = z };
             return Run($"player {player}", "nui framework spawnAsAt " + body.ToString(Formatting.None));
+        }
+
+        /// <summary>
+        /// A script of a running resource on the server (0) or on player N's client (the first, or
+        /// the one of that type), as another resource would reach it. Call it inside Host.Query.
+        /// </summary>
+        public dynamic Script(int side, string resource, string typeName = null)
+        {
+            const BindingFlags any = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+            static object Field(object o, string name) => o.GetType().GetField(name, any).GetValue(o);
+            object owner = side == 0 ? Field(Host, "Server") : ((IDictionary)Field(Host, "_clients"))[side];
+            object res = ((IEnumerable)Field(Field(owner, "Runtime"), "Resources")).Cast<object>().First(r => (string)Field(r, "Name") == resource);
+            return ((IEnumerable)Field(res, "Scripts")).Cast<object>().First(s => typeName == null || s.GetType().FullName == typeName);
         }
 
         /// <summary>
