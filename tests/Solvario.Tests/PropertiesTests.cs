@@ -1,5 +1,6 @@
 using System.Linq;
 using System.Net.Http;
+using System.Reflection;
 using System.Text;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
@@ -182,6 +183,25 @@ namespace Solvario.Tests
             Assert.False(BobHidden(stage));
             stage.PlayAs(2, 4);
             Assert.Contains(NotHome, stage.Run(Knock));
+        }
+
+        [Fact]
+        public void ATickRunDueAfterLeavingHidesNoOne()
+        {
+            using var stage = new Stage();
+            stage.PlayAs(1, 1, "1");
+            Assert.True(HidesBobAt(stage, 1002, false));   // Bob inside another instance
+            stage.Run("player 1", "press E", "wait 2000");
+            Assert.False(BobHidden(stage));
+
+            // the run of the instancing tick that was already due in the frame of the exit
+            stage.Host.Query(() =>
+            {
+                object main = stage.Script(1, "properties");
+                return main.GetType().GetMethod("InstancingTick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(main, null);
+            });
+            stage.Run("wait 2000");
+            Assert.False(BobHidden(stage));
         }
 
         [Theory]

@@ -194,6 +194,9 @@ namespace Solvario.Fivem.Framework.Properties.Client
         /// </summary>
         internal async Task InstancingTick()
         {
+            // A run already due in the frame of the exit or reset still comes after its Tick -=.
+            if (!_isLoadedIntoProperty) return;
+
             var userPed = ClientPed;
             int clientPedHandle = userPed.Handle;
 
