@@ -163,6 +163,9 @@ namespace Solvario.Fivem.Framework.Common
 
         public const string SERVER_CB_UPDATE_CHARACTER_CASH = "PD:Server:CB:UpdateCharacterCash";
 
+        // Server scripts get the characters of a player's own user, with their cash and properties.
+        public const string SERVER_CB_GET_PLAYER_CHARACTERS = "PD:Server:CB:GetPlayerCharacters";
+
         // Used to get all the registered addresses - for properties - only uses the UI so no call back to an existing event required
         public const string EVENT_PD_C_GET_ADDRESSES = "PD:Client:Framework:GetAllAddresses";
 

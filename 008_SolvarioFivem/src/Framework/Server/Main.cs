@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
 using CitizenFX.Core;
 using CitizenFX.Core.Native;
 using static CitizenFX.Core.Native.API;
@@ -56,13 +58,15 @@ namespace Solvario.Fivem.Framework.Server
 		[EventHandler("PD:Client:Framework:UpdateCharacter")]
 		internal async void OnEditCharacter([FromSource] Player player, string guid, List<object> args)
 		{
-			var character = await UpdateCharacterAsync(int.Parse(args[0].ToString()), (string)args[1]);
+			var characterId = int.Parse(args[0].ToString());
+			var character = (await GetOwnCharacters(player)).Any(c => c.CharacterId == characterId) ? await UpdateCharacterAsync(characterId, (string)args[1]) : null;
 			ReturnClientCallback(player, guid, Stringify(character));
 		}
 
 		[EventHandler("PD:Client:Framework:DeleteCharacter")]
 		internal async void OnDeleteCharacter([FromSource] Player player, int characterId)
 		{
+			if (!(await GetOwnCharacters(player)).Any(c => c.CharacterId == characterId)) return;
 			await DeleteCharacterAsync(characterId);
 		}
 
@@ -79,7 +83,7 @@ namespace Solvario.Fivem.Framework.Server
 		internal async void CreateDrivingLicense([FromSource] Player player, string guid, List<object> args)
 		{
 			var characterId = int.Parse(args[0].ToString());
-			var license = await CreateCharacterLicenseAsync(characterId, "DRIVERS");
+			var license = (await GetOwnCharacters(player)).Any(c => c.CharacterId == characterId) ? await CreateCharacterLicenseAsync(characterId, "DRIVERS") : null;
 
 			ReturnClientCallback(player, guid, Stringify(license));
 		}
@@ -89,7 +93,7 @@ namespace Solvario.Fivem.Framework.Server
 		{
 			var licenseId = int.Parse(args[0].ToString());
 			var newData = (string)args[1];
-			var license = await EditCharacterLicenseAsync(licenseId, newData);
+			var license = (await GetOwnCharacters(player)).Any(c => c.Licenses?.Any(l => l.LicenseId == licenseId) == true) ? await EditCharacterLicenseAsync(licenseId, newData) : null;
 
 			ReturnClientCallback(player, guid, Stringify(license));
 		}
@@ -108,7 +112,7 @@ namespace Solvario.Fivem.Framework.Server
 		{
 			var vehicleId = int.Parse(args[0].ToString());
 			var newData = (string)args[1];
-			var vehicle = await UpdateVehicleAsync(vehicleId, newData);
+			var vehicle = (await GetOwnCharacters(player)).Any(c => c.Vehicles?.Any(v => v.VehicleId == vehicleId) == true) ? await UpdateVehicleAsync(vehicleId, newData) : null;
 
 			ReturnClientCallback(player, guid, Stringify(vehicle));
 		}
@@ -116,6 +120,7 @@ namespace Solvario.Fivem.Framework.Server
 		[EventHandler("PD:Server:Framework:DeleteVehicle")]
 		internal async void DeleteVehicle([FromSource] Player player, int vehicleId)
 		{
+			if (!(await GetOwnCharacters(player)).Any(c => c.Vehicles?.Any(v => v.VehicleId == vehicleId) == true)) return;
 			await DeleteVehicleAsync(vehicleId);
 		}
 
@@ -142,7 +147,7 @@ namespace Solvario.Fivem.Framework.Server
 		{
 			var accountId = int.Parse(args[0].ToString());
 			string newData = (string)args[1];
-			var account = await EconomyService.UpdateBankAccount(accountId, newData);
+			var account = await OwnsBankAccount(player, accountId) ? await EconomyService.UpdateBankAccount(accountId, newData) : null;
 
 			ReturnClientCallback(player, guid, Stringify(account));
 		}
@@ -150,6 +155,7 @@ namespace Solvario.Fivem.Framework.Server
 		[EventHandler("PD:Server:DeleteBankAccount")]
 		internal async void DeleteBankAccount([FromSource] Player player, int accountId)
 		{
+			if (!await OwnsBankAccount(player, accountId)) return;
 			await EconomyService.DeleteBankAccount(accountId);
 		}
 
@@ -158,7 +164,7 @@ namespace Solvario.Fivem.Framework.Server
 		{
 			var accountId = int.Parse(args[0].ToString());
 			var modifier = double.Parse(args[1].ToString());
-			var result = await ModifyAccountBalance(accountId, modifier);
+			var result = await OwnsBankAccount(player, accountId) ? await ModifyAccountBalance(accountId, modifier) : null;
 
 			ReturnClientCallback(player, guid, result);
 		}
@@ -168,14 +174,16 @@ namespace Solvario.Fivem.Framework.Server
 		{
 			var characterId = int.Parse(args[0].ToString());
 			var modifier = double.Parse(args[1].ToString());
-			var newCash = await EconomyService.UpdateCharacterCash(characterId, modifier);
+			var newCash = (await GetOwnCharacters(player)).Any(c => c.CharacterId == characterId) ? await EconomyService.UpdateCharacterCash(characterId, modifier) : null;
 
 			ReturnClientCallback(player, guid, newCash);
 		}
 
 		[EventHandler("PD:Server:UpdateCharacterCash")]
-		internal async void UpdateCharacterCashOnline(int characterId, double modifier)
+		internal async void UpdateCharacterCashOnline([FromSource] Player source, int characterId, double modifier)
 		{
+			// Only server scripts change cash this way: a player's client goes through the callback above.
+			if (source != null) return;
 			var newCash = await EconomyService.UpdateCharacterCash(characterId, modifier);
 
 			foreach (var _player in Players)
@@ -242,6 +250,7 @@ namespace Solvario.Fivem.Framework.Server
 		[EventHandler("PD:Server:Framework:Properties:DeleteOwnership")]
 		internal async void DeletePropertyOwnership([FromSource] Player player, int ownershipId)
 		{
+			if (!(await GetOwnCharacters(player)).Any(c => c.Properties?.Any(p => p.CharacterPropertyId == ownershipId) == true)) return;
 			await PropertyService.DeletePropertyOwnership(ownershipId);
 		}
 
@@ -279,6 +288,28 @@ namespace Solvario.Fivem.Framework.Server
 			var result = await GetAopForServer(serverName);
 
 			ReturnServerCallback(guid, result);
+		}
+
+		/// <summary>
+		/// The characters of the user that the player's identifiers belong to, with their vehicles,
+		/// licenses, bank accounts and properties; none for a player without a user.
+		/// </summary>
+		internal static async Task<List<Character>> GetOwnCharacters(Player player)
+		{
+			var user = await GetUserFromLicense(GetSteamId(player), GetDiscordId(player));
+			return (user == null ? null : await GetCharactersForUserAsync(user.UserId)) ?? new List<Character>();
+		}
+
+		internal static async Task<bool> OwnsBankAccount(Player player, int accountId)
+		{
+			return (await GetOwnCharacters(player)).Any(c => c.BankAccounts?.Any(a => a.BankAccountId == accountId) == true);
+		}
+
+		[EventHandler("PD:Server:CB:GetPlayerCharacters")]
+		internal async void OnGetPlayerCharacters(string guid, List<object> args)
+		{
+			var player = Players[int.Parse(args[0].ToString())];
+			ReturnServerCallback(guid, Stringify(player == null ? new List<Character>() : await GetOwnCharacters(player)));
 		}
 
 		[EventHandler("PD:Server:Framework:AddPatrolLogEvent")]
