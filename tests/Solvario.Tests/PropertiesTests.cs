@@ -250,6 +250,20 @@ namespace Solvario.Tests
         }
 
         [Fact]
+        public void AVisitorLetInIsNotTakenForTheOwner()
+        {
+            using var stage = new Stage();
+            stage.PlayAs(1, 1, "1");
+            stage.PlayAs(2, 4);
+            stage.Run(Knock);
+            stage.Run("player 1", "press Y", "wait 2000", "press E", "wait 2000");   // Bob is let in, Jane leaves
+
+            var lines = stage.Run("event server PD:Server:Properties:RequestEntry [1]");
+            Assert.Contains("[p1 notify] ~r~The owner is not home at the moment, come back later.~s~", lines);
+            Assert.DoesNotContain(lines, l => l.StartsWith("[p2 notify]"));
+        }
+
+        [Fact]
         public void ADroppedOwnersInstanceAndKnocksAreCleared()
         {
             using var stage = new Stage();

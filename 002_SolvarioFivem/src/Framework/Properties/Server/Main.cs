@@ -59,7 +59,14 @@ namespace Solvario.Fivem.Framework.Properties.Server
             }
 
             var sid = int.Parse(plyr.Handle);
-            _activePropertyInstances[sid] = toEnter;
+            // Stored only when the framework lists the property as one of the player's own characters'.
+            TriggerServerCallback("PD:Server:CB:GetPlayerCharacters", new Action<string>(json =>
+            {
+                if (json.Parse<List<Character>>()?.Any(c => c.CharacterId == toEnter.CharacterId && c.Properties?.Any(p => p.CharacterPropertyId == toEnter.CharacterPropertyId) == true) == true)
+                {
+                    _activePropertyInstances[sid] = toEnter;
+                }
+            }), plyr.Handle);
         }
 
         [EventHandler("PD:Server:Properties:ExitProperty")]
