@@ -181,6 +181,7 @@ namespace Solvario.Tests
         [InlineData(null, "/givecash 2 100", "You have given $100 to Sam Roe")]
         [InlineData(null, "/givecash 2 10000", "You do not have enough cash to do this")]
         [InlineData(null, "/givecash 2 0", "You must enter a valid amount to send")]
+        [InlineData(null, "/givecash 2 NaN", "You must enter a valid amount to send")]
         [InlineData(null, "/givecash 2", "Usage: /givecash [player id] [amount]")]
         [InlineData(null, "/pay x 5", "Usage: /pay [player id] [amount]")]
         [InlineData(null, "/pay 7 5", "Please enter a valid player id and ensure both you and the recipient have selected characters through the Framework")]

@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using CitizenFX.Core;
 using Solvario.Fivem.Common.Server;
 using Solvario.Fivem.Framework.Common;
+using Solvario.Fivem.Framework.Models;
 
 namespace Framework.Banking.Server
 {
@@ -97,27 +99,31 @@ namespace Framework.Banking.Server
                 return;
             }
 
-            if (amount <= 0)
+            if (amount <= 0 || double.IsNaN(amount))
             {
                 SendMessage(player, "You must enter a valid amount to send");
                 return;
             }
 
-            var action = new Action<double>(characterCash =>
+            int playerCharacterId = player.State.Get("CharacterId") ?? 0;
+            int recipientCharacterId = recipient.State.Get("CharacterId") ?? 0;
+            var action = new Action<string>(charactersJson =>
             {
+                // The cash is the API's, of the character played, if it is one of the player's own.
+                double characterCash = charactersJson.Parse<List<Character>>()?.FirstOrDefault(c => c.CharacterId == playerCharacterId)?.CashOnHand ?? 0;
                 if (characterCash < amount)
                 {
                     SendMessage(player, "You do not have enough cash to do this");
                     return;
                 }
                 
-                player.TriggerEvent(FrameworkConstants.CLIENT_MODIFY_CASH, -amount);
-                recipient.TriggerEvent(FrameworkConstants.CLIENT_MODIFY_CASH, amount);
+                TriggerEvent(FrameworkConstants.SERVER_UPDATE_CHARACTER_CASH, playerCharacterId, -amount);
+                TriggerEvent(FrameworkConstants.SERVER_UPDATE_CHARACTER_CASH, recipientCharacterId, amount);
                 SendMessage(player, $"You have given ${amount} to {recipientName}");
                 SendMessage(recipient, $"You have been given ${amount} by {playerName}");
                 
             });
-            TriggerClientCallback(player, FrameworkConstants.CLIENT_CB_GET_RETURN_CASH, action);
+            TriggerServerCallback(FrameworkConstants.SERVER_CB_GET_PLAYER_CHARACTERS, action, player.Handle);
         }
 
         internal void SendMessage(Player player, string message)
