@@ -112,8 +112,9 @@ namespace CitizenFX.Core.Native
 {
     public static partial class API
     {
-        /// <summary>Performs the request for real; the answer comes as __cfx_internal:httpResponse.</summary>
-        public static int PerformHttpRequestInternal(string requestData, int requestDataLength) => Runtime.Instance.Http(requestData);
+        /// <summary>Performs the request for real, read as requestDataLength bytes of UTF-8 as the runtime reads it; the answer comes as __cfx_internal:httpResponse.</summary>
+        public static int PerformHttpRequestInternal(string requestData, int requestDataLength) =>
+            Runtime.Instance.Http(System.Text.Encoding.UTF8.GetString(System.Text.Encoding.UTF8.GetBytes(requestData), 0, Math.Min(requestDataLength, System.Text.Encoding.UTF8.GetByteCount(requestData))));
         public static void SetConvarServerInfo(string name, string value) => Host.SetServerInfo(name, value);
         public static string GetPlayerName(string playerSrc) => PlayerList.Instance[playerSrc]?.Name;
         public static int GetPlayerPed(string playerSrc) => PlayerList.Instance[playerSrc]?.Character?.Handle ?? 0;

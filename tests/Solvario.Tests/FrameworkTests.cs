@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -74,8 +75,8 @@ namespace Solvario.Tests
         {
             using var stage = new Stage();
 
-            var created = stage.Run("player 1", "nui framework createNewCharacter {\"firstName\":\"Ann\",\"lastName\":\"Lee\",\"gender\":\"F\",\"money\":\"1000\",\"deptId\":\"4\",\"dob\":\"03/15/1995\"}");
-            stage.WaitForBackend("POST /api/character/create 201 (character 5 Ann Lee)");
+            var created = stage.Run("player 1", "nui framework createNewCharacter {\"firstName\":\"Anaïs\",\"lastName\":\"Lee\",\"gender\":\"F\",\"money\":\"1000\",\"deptId\":\"4\",\"dob\":\"03/15/1995\"}");
+            stage.WaitForBackend("POST /api/character/create 201 (character 5 Anaïs Lee)");
             Assert.Contains(Nui + "{\"type\":\"FRAMEWORK_SUCCESS_MESSAGE\",\"message\":\"Character successfully saved\"}", created);
             JObject page = LastScreen(stage, 1);
             Assert.Equal(new[] { 5, 1, 2 }, page["framework_user"].Select(c => (int)c["CharacterId"]));
@@ -241,6 +242,18 @@ namespace Solvario.Tests
             stage.WaitForBackend("PUT /api/economy/cash/update/4/-10 200 (character 4 cash 290)");
             Assert.Contains("[p2 nui banking] {\"type\":\"UPDATE_CASH\",\"cash\":290.0}", lines);
             Assert.DoesNotContain(lines, l => l.StartsWith("[p1 nui banking]"));
+
+            CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("de-DE"); // a server with comma decimals
+            try
+            {
+                lines = stage.Run("event local PD:Server:UpdateCharacterCash [4,2.5]");
+            }
+            finally
+            {
+                CultureInfo.DefaultThreadCurrentCulture = null;
+            }
+            stage.WaitForBackend("PUT /api/economy/cash/update/4/2.5 200 (character 4 cash 292.5)");
+            Assert.Contains("[p2 nui banking] {\"type\":\"UPDATE_CASH\",\"cash\":292.5}", lines);
         }
 
         private static JObject LastScreen(Stage stage, int player)

@@ -5,6 +5,7 @@ using Solvario.Fivem.Common;
 using Solvario.Fivem.Common.Server.Models;
 using System.Collections.Generic;
 using System.Net;
+using System.Text;
 using System.Threading.Tasks;
 
 namespace Solvario.Fivem.Common.Server.Models
@@ -108,7 +109,7 @@ namespace Solvario.Fivem.Common.Server.Models
                 var strObj = Json.Stringify(obj);
 
                 // Execute perform request
-                var token = API.PerformHttpRequestInternal(strObj, strObj.Length);
+                var token = API.PerformHttpRequestInternal(strObj, Encoding.UTF8.GetByteCount(strObj));
 
                 // The loop exits as soon as the response handler has stored the token, or when the
                 // timeout counter reaches zero.

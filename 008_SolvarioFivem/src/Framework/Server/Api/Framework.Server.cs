@@ -2,6 +2,7 @@ using Solvario.Fivem.Framework.Common;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using CitizenFX.Core;
 using Solvario.Fivem.Common;
 using Solvario.Fivem.Framework.Server.Api;
@@ -88,10 +89,9 @@ namespace Solvario.Fivem.Framework.Server.Api
         {
             try
             {
-                // double.Parse uses the current culture, so a reply such as "12.5" can fail to
-                // parse under a culture whose decimal separator is a comma. That failure is
-                // returned as null.
-                double result = double.Parse(await ApiClient.PerformAsync($"economy/account/modifyBalance/{accountId}/{modifier}", "PUT"));
+                // The modifier and the reply are read and written with the invariant culture, so a
+                // decimal point stays a point whatever the server's culture.
+                double result = double.Parse(await ApiClient.PerformAsync($"economy/account/modifyBalance/{accountId}/{modifier.ToString(CultureInfo.InvariantCulture)}", "PUT"), CultureInfo.InvariantCulture);
                 return result;
             }
             catch
@@ -101,15 +101,14 @@ namespace Solvario.Fivem.Framework.Server.Api
         }
 
         /// <summary>
-        /// The modifier goes into the path through the current culture's formatting. For example,
-        /// 2.5 may appear as "2,5" in the URL under some cultures.
+        /// The modifier goes into the path, and the reply is read, with the invariant culture.
         /// </summary>
         public static async Task<double?> UpdateCharacterCash(int characterId, double modifier)
         {
             try
             {
-                string text = await ApiClient.PerformAsync($"economy/cash/update/{characterId}/{modifier}", "PUT");
-                double value = double.Parse(text);
+                string text = await ApiClient.PerformAsync($"economy/cash/update/{characterId}/{modifier.ToString(CultureInfo.InvariantCulture)}", "PUT");
+                double value = double.Parse(text, CultureInfo.InvariantCulture);
                 return value;
             }
             catch
