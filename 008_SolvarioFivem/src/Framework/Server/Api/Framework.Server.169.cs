@@ -12,9 +12,8 @@ namespace Solvario.Fivem.Framework.Server.Api
         {
             try
             {
-                // The plate is appended unescaped, so spaces or slashes in it change the request
-                // path.
-                string text = await ApiClient.PerformAsync("vehicle/getByPlate/" + licensePlate, "GET");
+                // The plate is escaped, so spaces or slashes in it stay one segment of the path.
+                string text = await ApiClient.PerformAsync("vehicle/getByPlate/" + Uri.EscapeDataString(licensePlate), "GET");
                 if (!string.IsNullOrWhiteSpace(text))
                 {
                     Vehicle vehicle = Json.Parse<Vehicle>(text);
