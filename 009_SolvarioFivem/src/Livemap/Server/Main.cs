@@ -36,7 +36,7 @@ namespace Solvario.Fivem.Livemap.Server
             {
                 var minute = DateTime.Now.Minute + 1;
                 if (minute > 59) minute = 0;
-                while (DateTime.Now.Minute != minute || DateTime.Now.Second != 10) await Delay(1000);
+                while (DateTime.Now.Minute != minute || DateTime.Now.Second < 10) await Delay(1000);
 
                 _tickInitialized = true;
                 return;
@@ -54,11 +54,12 @@ namespace Solvario.Fivem.Livemap.Server
 
                 if (_droppedPlayers.Count > 0)
                 {
+                    var sent = _droppedPlayers.ToArray();
                     await _socket.EmitAsync("drop players", new Dictionary<string, dynamic>
                     {
-                        ["players"] = _droppedPlayers
+                        ["players"] = sent
                     });
-                    _droppedPlayers.Clear();
+                    _droppedPlayers.RemoveRange(0, sent.Length);
                 }
 
                 await Delay(2400);
@@ -139,7 +140,7 @@ namespace Solvario.Fivem.Livemap.Server
                         ? "staging.mapservice.example:11652"
                         : "live.mapservice.example:26366";
             var serviceName = API.GetConvar("melnorocad_service_name", "");
-            var connectingTo = $"ws://{host}/livemap";
+            var connectingTo = $"{(isLocal ? "ws" : "wss")}://{host}/livemap";
             _socket = new SocketIO(connectingTo, new SocketIOOptions
             {
                 EIO = 4,
