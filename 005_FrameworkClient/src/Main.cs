@@ -212,6 +212,11 @@ namespace Framework.Client
                         message = "The Framework could not detect your user account, please try again or contact your " +
                         "CoC if you believe this is an error"
                     }));
+                    API.SetNuiFocus(true, true);
+                    if (firstRun)
+                    {
+                        API.ShutdownLoadingScreenNui();
+                    }
                     return;
                 }
 
@@ -250,6 +255,11 @@ namespace Framework.Client
                     message = "The Framework could not detect your user account, please try again or contact your " +
                         "CoC if you believe this is an error"
                 }));
+                API.SetNuiFocus(true, true);
+                if (firstRun)
+                {
+                    API.ShutdownLoadingScreenNui();
+                }
                 Debug.WriteLine(err.ToString());
             }
         }

@@ -46,6 +46,7 @@ namespace Solvario.Tests
             using var stage = new Stage(config: config);
 
             Assert.Contains(stage.Seen("[p3 nui framework]"), l => l.Contains("\"type\":\"CORE_NO_USER\""));
+            Assert.Contains("[p3 nui framework] focus on", stage.Seen("[p3 nui framework]")); // its Quit button can be used
             Assert.DoesNotContain(stage.Seen("[p3 nui framework]"), l => l.Contains(Screen));
         }
 
