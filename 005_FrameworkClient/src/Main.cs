@@ -282,9 +282,9 @@ namespace Framework.Client
             var xPos = Utils.GetValue<string>(data, "xPos", "0.0");
             var yPos = Utils.GetValue<string>(data, "yPos", "0.0");
             var zPos = Utils.GetValue<string>(data, "zPos", "0.0");
-            var xPosFloat = float.Parse(xPos);
-            var yPosFloat = float.Parse(yPos);
-            var zPosFloat = float.Parse(zPos);
+            float.TryParse(xPos, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float xPosFloat);
+            float.TryParse(yPos, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float yPosFloat);
+            float.TryParse(zPos, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float zPosFloat);
 
             if (!string.IsNullOrWhiteSpace(jsonData))
             {

@@ -71,6 +71,18 @@ namespace Solvario.Tests
         }
 
         [Fact]
+        public void F2_EmptyCoordinatesPlayWhereThePlayerStands()
+        {
+            using var stage = new Stage();
+
+            var lines = stage.PlayAs(1, 1, x: "", y: "", z: "");
+
+            Assert.Contains("[p1 chat] <FrameworkChatMsgGrey> You are now playing as Jane Doe (CIV)", lines);
+            Assert.Contains(Nui + "reply spawnAsAt: ok", lines);
+            Assert.DoesNotContain(lines, l => l.StartsWith("[p1 pos]"));
+        }
+
+        [Fact]
         public void F3_F5_CreateAndDeleteRedrawTheListInItsOrder()
         {
             using var stage = new Stage();
