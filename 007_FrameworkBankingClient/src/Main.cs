@@ -539,7 +539,7 @@ namespace Framework.Banking.Client
             double.TryParse(amount, out double _amount);
 
             // Perform type and data checks on the request
-            if (string.IsNullOrWhiteSpace(id) || string.IsNullOrWhiteSpace(amount) || accountId == 0 || _amount == 0)
+            if (string.IsNullOrWhiteSpace(id) || string.IsNullOrWhiteSpace(amount) || accountId == 0 || _amount <= 0)
             {
                 API.SendNuiMessage(Solvario.Fivem.Common.Json.Stringify(new
                 {
@@ -605,7 +605,7 @@ namespace Framework.Banking.Client
             double.TryParse(amount, out double _amount);
 
             // Perform type and data checks on the request
-            if (string.IsNullOrWhiteSpace(id) || string.IsNullOrWhiteSpace(amount) || accountId == 0 || _amount == 0)
+            if (string.IsNullOrWhiteSpace(id) || string.IsNullOrWhiteSpace(amount) || accountId == 0 || _amount <= 0)
             {
                 API.SendNuiMessage(Solvario.Fivem.Common.Json.Stringify(new
                 {

@@ -93,6 +93,8 @@ namespace Solvario.Tests
         [InlineData(null, "DeleteAccount {'id':'9'}", "An error occurred closing this account")]
         [InlineData(null, "DepositCash {'id':'1','amount':''}", "please ensure you have entered a valid amount")]
         [InlineData(null, "WithdrawCash {'id':'x','amount':'5'}", "please ensure you have entered a valid amount")]
+        [InlineData(null, "DepositCash {'id':'1','amount':'-50'}", "please ensure you have entered a valid amount")]
+        [InlineData(null, "WithdrawCash {'id':'1','amount':'-20'}", "please ensure you have entered a valid amount")]
         public void B3_B7_RefusalsShowTheirMessageAndChangeNothing(string before, string post, string message)
         {
             using var stage = AsJane(Q(before) ?? "wait 0", Teller, "wait 2000", "press E");
