@@ -89,6 +89,22 @@ namespace Solvario.Tests
             stage.WaitForBackend("DELETE /api/property/ownership/2 200");
         }
 
+        [Fact]
+        public async Task ASaleTheApiRefusesGivesNoCash()
+        {
+            using var stage = new Stage();
+            stage.PlayAs(1, 1);
+            using (var http = new HttpClient())   // the ownership ends elsewhere while Jane's list still holds it
+            {
+                http.DefaultRequestHeaders.Add("X-SELTARIA-FIVEMKEY", "dev-api-key");
+                Assert.True((await http.DeleteAsync("http://127.0.0.1:5000/api/property/ownership/1")).IsSuccessStatusCode);
+            }
+            stage.Run(Address1, "wait 2000", "press E", "menu 1", "menu 0", "menu 1");
+            var lines = stage.Run("menu 0", "wait 1000");
+            Assert.Contains("[p1 notify] ~r~Could not sell property~s~", lines);
+            Assert.DoesNotContain(lines, l => l.Contains("UPDATE_CASH") || l.Contains("Successfully sold"));
+        }
+
         [Theory]
         [InlineData("Apartment 1A", "~r~Insufficient funds~s~")]  // 25000 against Sam's 300
         [InlineData("Garage 2A", "[p2 menu] closed")]              // confirmation cancelled

@@ -523,10 +523,18 @@ namespace Solvario.Fivem.Framework.Properties.Client.Menus
 
                 if (!confirmed) return;
 
-                // give player the cash
-                BaseScript.TriggerEvent("PD:Client:ModifyCash", sellPrice);
-                BaseScript.TriggerServerEvent("PD:Server:Framework:Properties:DeleteOwnership", characterProperty.CharacterPropertyId);
-                Screen.ShowNotification($"~g~Successfully sold {property.PropertyName} for ${sellPrice:N0}~s~", false);
+                // give player the cash once the server has deleted the ownership
+                Action<bool> callback = (deleted) =>
+                {
+                    if (!deleted)
+                    {
+                        Screen.ShowNotification("~r~Could not sell property~s~", true);
+                        return;
+                    }
+                    BaseScript.TriggerEvent("PD:Client:ModifyCash", sellPrice);
+                    Screen.ShowNotification($"~g~Successfully sold {property.PropertyName} for ${sellPrice:N0}~s~", false);
+                };
+                mainScript.TriggerServerCallback("PD:Server:Framework:Properties:DeleteOwnership", callback, characterProperty.CharacterPropertyId);
                 // reload character properties
                 await BaseScript.Delay(500);
                 mainScript.LoadCharacterProperties();
