@@ -146,6 +146,17 @@ namespace Solvario.Tests
         }
 
         [Fact]
+        public void AnOwnershipWithoutACoordinateFadesTheScreenBackIn()
+        {
+            using var stage = new Stage();
+            string ownership = JsonConvert.SerializeObject(new { CharacterPropertyId = 1, Property = new { PropertyId = 1, PropertyName = "Apartment 1A" } });
+
+            var lines = stage.Run("player 1", "event client PD:Client:Properties:EnterProperty " + JsonConvert.SerializeObject(new[] { ownership }), "wait 1000");
+
+            Assert.Equal(new[] { "[p1 screen] faded out", "[p1 screen] faded in" }, lines.Where(l => l.StartsWith("[p1 screen]")));
+        }
+
+        [Fact]
         public async Task SeveralOwnedPropertiesAtAnAddressAreChosenFrom()
         {
             using var stage = new Stage();

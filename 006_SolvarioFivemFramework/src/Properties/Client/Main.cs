@@ -644,10 +644,13 @@ namespace Solvario.Fivem.Framework.Properties.Client
 
                 // property stuff
                 var property = charProperty.Property;
-                // This return leaves the screen faded out; callers check the coordinate first, so
-                // it is not reached from PreviewProperty.
+                // PreviewProperty checks the coordinate first; an ownership without one fades the
+                // screen back in here.
                 if (property.Coordinate == null)
+                {
+                    Screen.Fading.FadeIn(500);
                     return;
+                }
 
                 var coords = new Vector3(property.Coordinate.X, property.Coordinate.Y, property.Coordinate.Z);
                 var iplName = property.PropertyIPL;
