@@ -156,7 +156,7 @@ namespace Solvario.Fivem.Framework.Properties.Client
                 // descending by distance, so when several qualify the farthest of them is kept;
                 // OpenPropertyMenu recomputes the nearest one before use.
                 _nearestAddress = _addresses
-                .Where(a => Vector3.Distance(pedPos, new Vector3(a.Coordinate.X, a.Coordinate.Y, a.Coordinate.Z)) <= 2.0f)
+                .Where(a => a.Coordinate != null && Vector3.Distance(pedPos, new Vector3(a.Coordinate.X, a.Coordinate.Y, a.Coordinate.Z)) <= 2.0f)
                 .OrderByDescending(a => Vector3.Distance(pedPos, new Vector3(a.Coordinate.X, a.Coordinate.Y, a.Coordinate.Z)))
                 .FirstOrDefault();
 
