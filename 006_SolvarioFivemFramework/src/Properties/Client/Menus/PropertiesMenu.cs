@@ -74,7 +74,7 @@ namespace Solvario.Fivem.Framework.Properties.Client.Menus
             }
 
             // add the available properties submenu (if any unowned properties exist)
-            var unownedProperties = propertiesAtAddress.Where(p => !ownedAtAddress.Any(x => x.PropertyId == p.PropertyId)).ToList();
+            var unownedProperties = propertiesAtAddress.Where(p => !(ownedAtAddress?.Any(x => x.PropertyId == p.PropertyId) ?? false)).ToList();
             if (unownedProperties.Any())
             {
                 var availableMenuItem = new MenuItem("Available Properties", "View properties for sale")
