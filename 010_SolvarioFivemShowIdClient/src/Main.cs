@@ -335,13 +335,13 @@ namespace Solvario.Fivem.ShowId.Client
 			_character = Json.Parse<Character>(character);
 
 			_licenses.Clear();
-			if(_character.Licenses != null && _character.Licenses.Count > 0)
+			if(_character.Licenses != null && _character.Licenses.Any(x => x.LicenseType == "DRIVERS"))
 			{
 				foreach(LicenseType v in Enum.GetValues(typeof(LicenseType)))
 				{
-					// Every license type takes the character's first license record. Only the
+					// Every license type takes the character's drivers license record. Only the
 					// extras differ between types.
-					_licenses.Add(v, new License(v, _character, _character.Licenses.FirstOrDefault(), GetLicenseExtras(v)));
+					_licenses.Add(v, new License(v, _character, _character.Licenses.First(x => x.LicenseType == "DRIVERS"), GetLicenseExtras(v)));
 				}
 			}
 

@@ -1,6 +1,9 @@
 using System;
 using System.Linq;
+using System.Net.Http;
+using System.Text;
 using System.Text.RegularExpressions;
+using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -54,6 +57,29 @@ namespace Solvario.Tests
             Assert.Equal(("Jane", "Doe", "DL-000001", "A00000001"),
                 ((string)license["FirstName"], (string)license["LastName"], (string)license["DisplayId"], (string)license["LicenseId"]));
             Assert.Empty(stage.Seen("[p1 nui showid]", mark));
+        }
+
+        [Fact]
+        public async Task ShowIdSendsTheDriversLicenseWhenAnotherIsListedFirst()
+        {
+            using var stage = new Stage();
+            using (var http = new HttpClient())
+            {
+                http.DefaultRequestHeaders.Add("X-SELTARIA-FIVEMKEY", "dev-api-key");
+                foreach (string type in new[] { "WEAPON", "DRIVERS" })
+                {
+                    var body = new StringContent("{\"id\":4,\"type\":\"" + type + "\"}", Encoding.UTF8, "application/json");
+                    Assert.True((await http.PostAsync("http://127.0.0.1:5000/api/character/license", body)).IsSuccessStatusCode);
+                }
+            }
+            stage.Run("player 2", "/framework", "/framework");   // the list again, with the new licenses
+            stage.PlayAs(2, 4);
+            int mark = stage.Host.LineCount;
+
+            stage.Run("/showid 1");
+
+            string line = stage.Seen("[p1 nui showid]", mark).Single();
+            Assert.Equal("DL-000003", (string)JObject.Parse(line.Substring(line.IndexOf('{')))["license"]["DisplayId"]);
         }
 
         [Fact]
