@@ -30,6 +30,7 @@ namespace Solvario.Fivem.ShowId.Client
 		internal int _lastPlayer;
 		internal bool _lastIdFake;
 		internal string _lastLicense;
+		internal int? _headshot;
 
 		internal readonly Model WALLET_MODEL = new Model("prop_ld_wallet_01");
 
@@ -78,6 +79,8 @@ namespace Solvario.Fivem.ShowId.Client
 				{
 					action = "HIDE_LICENSE"
 				}));
+				if(_headshot.HasValue) API.UnregisterPedheadshot(_headshot.Value);
+				_headshot = null;
 				// Unsubscribing here is the only way this tick stops. Each received card adds it
 				// once, taking off a subscription still held from an earlier card.
 				Tick -= DisplayIdTick;
@@ -386,8 +389,10 @@ namespace Solvario.Fivem.ShowId.Client
 				await Delay(200);
 			}
 			var headShotDic = API.GetPedheadshotTxdString(headShot);
-			// The texture name string is taken before the headshot is unregistered.
-			API.UnregisterPedheadshot(headShot);
+			// The page loads the texture by this name, so the headshot stays registered while
+			// its card shows: it is released when the card hides or a newer card replaces it.
+			if(_headshot.HasValue) API.UnregisterPedheadshot(_headshot.Value);
+			_headshot = headShot;
 			return headShotDic;
 		}
 
