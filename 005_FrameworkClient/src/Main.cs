@@ -212,6 +212,11 @@ namespace Framework.Client
                         message = "The Framework could not detect your user account, please try again or contact your " +
                         "CoC if you believe this is an error"
                     }));
+                    API.SetNuiFocus(true, true);
+                    if (firstRun)
+                    {
+                        API.ShutdownLoadingScreenNui();
+                    }
                     return;
                 }
 
@@ -250,6 +255,11 @@ namespace Framework.Client
                     message = "The Framework could not detect your user account, please try again or contact your " +
                         "CoC if you believe this is an error"
                 }));
+                API.SetNuiFocus(true, true);
+                if (firstRun)
+                {
+                    API.ShutdownLoadingScreenNui();
+                }
                 Debug.WriteLine(err.ToString());
             }
         }
@@ -272,9 +282,9 @@ namespace Framework.Client
             var xPos = Utils.GetValue<string>(data, "xPos", "0.0");
             var yPos = Utils.GetValue<string>(data, "yPos", "0.0");
             var zPos = Utils.GetValue<string>(data, "zPos", "0.0");
-            var xPosFloat = float.Parse(xPos);
-            var yPosFloat = float.Parse(yPos);
-            var zPosFloat = float.Parse(zPos);
+            float.TryParse(xPos, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float xPosFloat);
+            float.TryParse(yPos, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float yPosFloat);
+            float.TryParse(zPos, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float zPosFloat);
 
             if (!string.IsNullOrWhiteSpace(jsonData))
             {

@@ -47,6 +47,7 @@ namespace Solvario.Tests
             using var stage = new Stage(config: config);
 
             Assert.Contains(stage.Seen("[p3 nui framework]"), l => l.Contains("\"type\":\"CORE_NO_USER\""));
+            Assert.Contains("[p3 nui framework] focus on", stage.Seen("[p3 nui framework]")); // its Quit button can be used
             Assert.DoesNotContain(stage.Seen("[p3 nui framework]"), l => l.Contains(Screen));
         }
 
@@ -68,6 +69,18 @@ namespace Solvario.Tests
             stage.Run("/framework");
             Assert.Contains("[p1 pos] (266.10, -1007.60, -101.00) heading 0", stage.PlayAs(1, 1, ownershipId: "1"));
             stage.WaitForBackend("GET /api/property/ownerships/1 200");
+        }
+
+        [Fact]
+        public void F2_EmptyCoordinatesPlayWhereThePlayerStands()
+        {
+            using var stage = new Stage();
+
+            var lines = stage.PlayAs(1, 1, x: "", y: "", z: "");
+
+            Assert.Contains("[p1 chat] <FrameworkChatMsgGrey> You are now playing as Jane Doe (CIV)", lines);
+            Assert.Contains(Nui + "reply spawnAsAt: ok", lines);
+            Assert.DoesNotContain(lines, l => l.StartsWith("[p1 pos]"));
         }
 
         [Fact]
