@@ -248,10 +248,12 @@ namespace Solvario.Fivem.Framework.Server
 		}
 
 		[EventHandler("PD:Server:Framework:Properties:DeleteOwnership")]
-		internal async void DeletePropertyOwnership([FromSource] Player player, int ownershipId)
+		internal async void DeletePropertyOwnership([FromSource] Player player, string guid, List<object> args)
 		{
-			if (!(await GetOwnCharacters(player)).Any(c => c.Properties?.Any(p => p.CharacterPropertyId == ownershipId) == true)) return;
-			await PropertyService.DeletePropertyOwnership(ownershipId);
+			var ownershipId = int.Parse(args[0].ToString());
+			var deleted = (await GetOwnCharacters(player)).Any(c => c.Properties?.Any(p => p.CharacterPropertyId == ownershipId) == true) && await PropertyService.DeletePropertyOwnership(ownershipId);
+
+			ReturnClientCallback(player, guid, deleted);
 		}
 
 		[EventHandler("PD:Server:Framework:Properties:GetOwnerhipsAtAddress")]

@@ -114,17 +114,18 @@ namespace Solvario.Fivem.Framework.Server.Api
         }
 
         /// <summary>
-        /// Errors are swallowed, so a missing ownership id and a network failure look the same to
-        /// the caller.
+        /// True once the API has deleted the ownership; a missing ownership id and a network
+        /// failure both give false.
         /// </summary>
-        public static async Task DeletePropertyOwnership(int ownershipId)
+        public static async Task<bool> DeletePropertyOwnership(int ownershipId)
         {
             try
             {
-                await ApiClient.PerformAsync($"property/ownership/{ownershipId}", "DELETE");
+                return await ApiClient.PerformAsync($"property/ownership/{ownershipId}", "DELETE") != null;
             }
             catch
             {
+                return false;
             }
         }
     }
