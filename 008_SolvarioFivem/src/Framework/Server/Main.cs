@@ -59,14 +59,14 @@ namespace Solvario.Fivem.Framework.Server
 		internal async void OnEditCharacter([FromSource] Player player, string guid, List<object> args)
 		{
 			var characterId = int.Parse(args[0].ToString());
-			var character = (await GetOwnCharacters(player)).Any(c => c.CharacterId == characterId) ? await UpdateCharacterAsync(characterId, (string)args[1]) : null;
+			var character = await OwnsCharacter(player, characterId) ? await UpdateCharacterAsync(characterId, (string)args[1]) : null;
 			ReturnClientCallback(player, guid, Stringify(character));
 		}
 
 		[EventHandler("PD:Client:Framework:DeleteCharacter")]
 		internal async void OnDeleteCharacter([FromSource] Player player, int characterId)
 		{
-			if (!(await GetOwnCharacters(player)).Any(c => c.CharacterId == characterId)) return;
+			if (!await OwnsCharacter(player, characterId)) return;
 			await DeleteCharacterAsync(characterId);
 		}
 
@@ -83,7 +83,7 @@ namespace Solvario.Fivem.Framework.Server
 		internal async void CreateDrivingLicense([FromSource] Player player, string guid, List<object> args)
 		{
 			var characterId = int.Parse(args[0].ToString());
-			var license = (await GetOwnCharacters(player)).Any(c => c.CharacterId == characterId) ? await CreateCharacterLicenseAsync(characterId, "DRIVERS") : null;
+			var license = await OwnsCharacter(player, characterId) ? await CreateCharacterLicenseAsync(characterId, "DRIVERS") : null;
 
 			ReturnClientCallback(player, guid, Stringify(license));
 		}
@@ -174,7 +174,7 @@ namespace Solvario.Fivem.Framework.Server
 		{
 			var characterId = int.Parse(args[0].ToString());
 			var modifier = double.Parse(args[1].ToString());
-			var newCash = (await GetOwnCharacters(player)).Any(c => c.CharacterId == characterId) ? await EconomyService.UpdateCharacterCash(characterId, modifier) : null;
+			var newCash = await OwnsCharacter(player, characterId) ? await EconomyService.UpdateCharacterCash(characterId, modifier) : null;
 
 			ReturnClientCallback(player, guid, newCash);
 		}
@@ -300,6 +300,11 @@ namespace Solvario.Fivem.Framework.Server
 		{
 			var user = await GetUserFromLicense(GetSteamId(player), GetDiscordId(player));
 			return (user == null ? null : await GetCharactersForUserAsync(user.UserId)) ?? new List<Character>();
+		}
+
+		internal static async Task<bool> OwnsCharacter(Player player, int characterId)
+		{
+			return (await GetOwnCharacters(player)).Any(c => c.CharacterId == characterId);
 		}
 
 		internal static async Task<bool> OwnsBankAccount(Player player, int accountId)
