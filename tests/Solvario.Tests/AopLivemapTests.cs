@@ -5,7 +5,7 @@ using Xunit;
 namespace Solvario.Tests
 {
     /// <summary>
-    /// Area of patrol (004) through the framework server and the API, and the livemap feed (009) to the
+    /// Area of patrol (Aop.Server) through the framework server and the API, and the livemap feed to the
     /// livemap stand-in.
     /// </summary>
     public class AopLivemapTests
@@ -55,7 +55,7 @@ namespace Solvario.Tests
         public void AopCommandSaysSoWhenNoAreaWasFetched()
         {
             // Without the framework server nobody answers the tick's callback.
-            using var stage = new Stage(backend: false, config: Config("api_local", "true", "008_SolvarioFivem"));
+            using var stage = new Stage(backend: false, config: Config("api_local", "true", "Framework.Server"));
 
             var lines = stage.Run("player 1", "wait 12000", "/aop");
 
@@ -140,7 +140,7 @@ namespace Solvario.Tests
                 down.Run("stop livemap");
             }
 
-            using var stage = new Stage(config: Config("api_local", "true", "009_SolvarioFivem"));
+            using var stage = new Stage(config: Config("api_local", "true", "Livemap.Server"));
             System.Threading.Thread.Sleep(5000); // reconnection delay is 2 s of wall time
             Assert.DoesNotContain(stage.BackendLines, l => l.StartsWith("livemap:"));
         }

@@ -7,7 +7,7 @@ using Xunit;
 namespace Solvario.Tests
 {
     /// <summary>
-    /// Banking (jobs B1-B12): the banking client (007), its server (003) and the framework's economy
+    /// Banking: the banking client, its server and the framework's economy
     /// handlers on the Host and the backend stand-in. Alice plays Jane Doe (cash 500, account 1 with
     /// 2500), Bob Sam Roe (cash 300).
     /// </summary>
@@ -29,7 +29,7 @@ namespace Solvario.Tests
         }
 
         [Fact]
-        public void B1_BlipsAtStartAreRemovedAndRestored()
+        public void BlipsAtStartAreRemovedAndRestored()
         {
             using var stage = new Stage(backend: false);
             Assert.Equal(9, stage.Seen("[p1 blip]").Count(l => l.Contains("Bank Teller sprite 434")));
@@ -45,7 +45,7 @@ namespace Solvario.Tests
         [Theory]
         [InlineData(Atm, "to access this ATM", "\"bankLoc\":null,\"isNearAtm\":true")]
         [InlineData(Teller, "to speak to this Bank Teller.", "\"bankLoc\":{\"BankType\":\"FLEECA\"")]
-        public void B2_HelpTextAndEOpenThePageWithTheApiAccounts(string place, string help, string where)
+        public void HelpTextAndEOpenThePageWithTheApiAccounts(string place, string help, string where)
         {
             using var stage = new Stage();
             Assert.DoesNotContain(stage.Run("player 1", place, "wait 2000"), l => l.StartsWith("[p1 help]")); // no character yet
@@ -68,7 +68,7 @@ namespace Solvario.Tests
         [InlineData("DeleteAccount {'id':'1'}", "DELETE /api/economy/account/delete/1 200", 3000, "'bankAccounts':[]")]
         [InlineData("DepositCash {'id':'1','amount':'50'}", "account 1 balance 2550", 450, "'Balance':2550.0")]
         [InlineData("WithdrawCash {'id':'1','amount':'20'}", "account 1 balance 2480", 520, "'Balance':2480.0")]
-        public void B3_B7_AccountJobsChangeTheApiAndCash(string post, string stored, int? cash, string shown)
+        public void AccountJobsChangeTheApiAndCash(string post, string stored, int? cash, string shown)
         {
             (post, shown) = (Q(post), Q(shown));
             using var stage = AsJane(Teller, "wait 2000", "press E");
@@ -95,7 +95,7 @@ namespace Solvario.Tests
         [InlineData(null, "WithdrawCash {'id':'x','amount':'5'}", "please ensure you have entered a valid amount")]
         [InlineData(null, "DepositCash {'id':'1','amount':'-50'}", "please ensure you have entered a valid amount")]
         [InlineData(null, "WithdrawCash {'id':'1','amount':'-20'}", "please ensure you have entered a valid amount")]
-        public void B3_B7_RefusalsShowTheirMessageAndChangeNothing(string before, string post, string message)
+        public void RefusalsShowTheirMessageAndChangeNothing(string before, string post, string message)
         {
             using var stage = AsJane(Q(before) ?? "wait 0", Teller, "wait 2000", "press E");
 
@@ -106,7 +106,7 @@ namespace Solvario.Tests
         }
 
         [Fact]
-        public void B8_CashHudFollowsCharacterToggleGameHudAndPauseMenu()
+        public void CashHudFollowsCharacterToggleGameHudAndPauseMenu()
         {
             using var stage = AsJane();
             Assert.Contains(Cash(500), stage.Seen(Nui));
@@ -122,7 +122,7 @@ namespace Solvario.Tests
         }
 
         [Fact]
-        public void B9_ModifyCashAndPayServiceChangeCashThroughTheApi()
+        public void ModifyCashAndPayServiceChangeCashThroughTheApi()
         {
             using var stage = AsJane();
 
@@ -141,7 +141,7 @@ namespace Solvario.Tests
         [Theory]
         [InlineData(1, "$50 in unemployment checks", 550)]
         [InlineData(2, "$250 for your job as: Officer", 500)]
-        public void B10_ClientAddsTheRankSalaryAndSaysSo(int characterId, string message, int cash)
+        public void ClientAddsTheRankSalaryAndSaysSo(int characterId, string message, int cash)
         {
             using var stage = new Stage();
             stage.PlayAs(1, characterId);
@@ -158,7 +158,7 @@ namespace Solvario.Tests
         /// Host fast-forwards game time only, so the test moves the noted time back 7.5 minutes.
         /// </summary>
         [Fact]
-        public void B10_ServerPaysAPlayerWithADepartmentAfterSevenAndAHalfMinutes()
+        public void ServerPaysAPlayerWithADepartmentAfterSevenAndAHalfMinutes()
         {
             using var stage = AsJane("wait 60000");
             var noted = stage.Host.Query(() => Paychecks(stage));
@@ -188,7 +188,7 @@ namespace Solvario.Tests
         [InlineData(null, "/pay x 5", "Usage: /pay [player id] [amount]")]
         [InlineData(null, "/pay 7 5", "Please enter a valid player id and ensure both you and the recipient have selected characters through the Framework")]
         [InlineData("pos 200 -1030 29.37", "/pay 2 5", "You must be close to the recipient to give them cash")]
-        public void B11_GiveCashBetweenNearbyPlayersAndItsRefusals(string before, string command, string message)
+        public void GiveCashBetweenNearbyPlayersAndItsRefusals(string before, string command, string message)
         {
             using var stage = new Stage();
             stage.PlayAs(2, 4);
@@ -210,7 +210,7 @@ namespace Solvario.Tests
         }
 
         [Fact]
-        public void B12_CloseHidesThePageAndGivesFocusBack()
+        public void CloseHidesThePageAndGivesFocusBack()
         {
             using var stage = AsJane(Atm, "wait 2000", "press E");
 

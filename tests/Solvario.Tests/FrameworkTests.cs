@@ -10,8 +10,8 @@ using Xunit;
 namespace Solvario.Tests
 {
     /// <summary>
-    /// The framework resource (client 005, server 008): character screen, characters, settings, chat,
-    /// AOP on the page, and the server API other scripts use (jobs F1-F15).
+    /// The framework resource (client and server): character screen, characters, settings, chat,
+    /// AOP on the page, and the server API other scripts use.
     /// </summary>
     public class FrameworkTests
     {
@@ -19,7 +19,7 @@ namespace Solvario.Tests
         private const string Nui = "[p1 nui framework] ";
 
         [Fact]
-        public void F1_StartShowsTheCharactersOfInGameDepartmentsAndTheCommandsToggleTheScreen()
+        public void StartShowsTheCharactersOfInGameDepartmentsAndTheCommandsToggleTheScreen()
         {
             using var stage = new Stage();
 
@@ -40,7 +40,7 @@ namespace Solvario.Tests
         }
 
         [Fact]
-        public void F1_APlayerWithoutAWhitelistedUserGetsNoUser()
+        public void APlayerWithoutAWhitelistedUserGetsNoUser()
         {
             var config = HostConfig.Load();
             config.Players.Add(new PlayerConfig { Name = "Eve", Identifiers = new[] { "steam:110000100000099", "discord:200000000000000099" }, Position = new[] { 140f, -1030f, 29.37f } });
@@ -52,7 +52,7 @@ namespace Solvario.Tests
         }
 
         [Fact]
-        public void F2_PlayingAsACharacterSetsTheStateAndSpawnsAtThePointOrInTheProperty()
+        public void PlayingAsACharacterSetsTheStateAndSpawnsAtThePointOrInTheProperty()
         {
             using var stage = new Stage();
 
@@ -72,7 +72,7 @@ namespace Solvario.Tests
         }
 
         [Fact]
-        public void F2_EmptyCoordinatesPlayWhereThePlayerStands()
+        public void EmptyCoordinatesPlayWhereThePlayerStands()
         {
             using var stage = new Stage();
 
@@ -84,7 +84,7 @@ namespace Solvario.Tests
         }
 
         [Fact]
-        public void F3_F5_CreateAndDeleteRedrawTheListInItsOrder()
+        public void CreateAndDeleteRedrawTheListInItsOrder()
         {
             using var stage = new Stage();
 
@@ -102,7 +102,7 @@ namespace Solvario.Tests
         }
 
         [Fact]
-        public void F4_EditStoresTheCharacterAndRedrawsTheList()
+        public void EditStoresTheCharacterAndRedrawsTheList()
         {
             using var stage = new Stage();
             IReadOnlyList<string> lines;
@@ -128,7 +128,7 @@ namespace Solvario.Tests
         [InlineData("createNewCharacter {\"firstName\":\"A\",\"lastName\":\"B\",\"gender\":\"M\",\"money\":\"0\",\"deptId\":\"4\"}")]
         [InlineData("editExistingChar {\"firstName\":\"A\",\"lastName\":\"B\",\"gender\":\"M\",\"deptId\":\"4\",\"dob\":\"05/20/1991\"}")]
         [InlineData("deleteCharacter {}")]
-        public void F3_F4_F5_AMissingFieldGivesTheErrorMessageAndNoRequest(string post)
+        public void AMissingFieldGivesTheErrorMessageAndNoRequest(string post)
         {
             using var stage = new Stage();
             int before = stage.BackendLines.Count;
@@ -140,7 +140,7 @@ namespace Solvario.Tests
         }
 
         [Fact]
-        public void F6_CloudSettingIsStoredAndReadOnTheNextLoad()
+        public void CloudSettingIsStoredAndReadOnTheNextLoad()
         {
             using var stage = new Stage();
 
@@ -153,7 +153,7 @@ namespace Solvario.Tests
         }
 
         [Fact]
-        public void F7_OwnershipsOfACharacterComeFromTheApi()
+        public void OwnershipsOfACharacterComeFromTheApi()
         {
             using var stage = new Stage();
 
@@ -163,7 +163,7 @@ namespace Solvario.Tests
         }
 
         [Fact]
-        public void F8_F9_CloseHidesTheScreenAndForceQuitLeavesTheGame()
+        public void CloseHidesTheScreenAndForceQuitLeavesTheGame()
         {
             using var stage = new Stage();
 
@@ -176,7 +176,7 @@ namespace Solvario.Tests
         }
 
         [Fact]
-        public void F10_F11_ChatTemplatesAndAopOnThePage()
+        public void ChatTemplatesAndAopOnThePage()
         {
             using var stage = new Stage(backend: false);
 
@@ -194,7 +194,7 @@ namespace Solvario.Tests
         }
 
         [Fact]
-        public void F12_OtherResourcesGetTheCurrentCharacter()
+        public void OtherResourcesGetTheCurrentCharacter()
         {
             using var stage = new Stage();
             stage.PlayAs(1, 2);
@@ -212,7 +212,7 @@ namespace Solvario.Tests
         }
 
         [Fact]
-        public void F13_VehicleByPlateAnswersWithTheCallbackEvent()
+        public void VehicleByPlateAnswersWithTheCallbackEvent()
         {
             using var stage = new Stage();
             var answers = new List<string>();
@@ -231,7 +231,7 @@ namespace Solvario.Tests
         }
 
         [Fact]
-        public void F14_PatrolLogEventsReachTheApi()
+        public void PatrolLogEventsReachTheApi()
         {
             using var stage = new Stage();
 
@@ -244,7 +244,7 @@ namespace Solvario.Tests
         }
 
         [Fact]
-        public void F15_CashUpdateReachesOnlyThePlayerPlayingTheCharacter()
+        public void CashUpdateReachesOnlyThePlayerPlayingTheCharacter()
         {
             using var stage = new Stage();
             stage.PlayAs(1, 1);

@@ -6,7 +6,8 @@ using Xunit;
 
 namespace Solvario.Tests
 {
-    // The DMV portal (G1-G8): 001's commands and page posts, through 008 and the backend, to the page.
+    // The DMV portal: the government client's commands and page posts, through the framework server and
+    // the backend, to the page.
     public class GovernmentTests
     {
         private const string Refused = "[p1 chat] <FrameworkChatMsgRed> You must be playing as a Civilian character";
@@ -34,7 +35,7 @@ namespace Solvario.Tests
             stage.Seen("[p1 nui government] {\"action\":\"DMV_ERROR_MESSAGE\"", mark).Select(l => (string)Json(l)["message"]).LastOrDefault();
 
         [Fact]
-        public void G1_EachCommandOpensThePortalWithTheCivilian()
+        public void EachCommandOpensThePortalWithTheCivilian()
         {
             using var stage = new Stage();
             stage.PlayAs(1, 1);
@@ -51,7 +52,7 @@ namespace Solvario.Tests
         }
 
         [Fact]
-        public void G1_RefusedBeforeAnyCharacterAndForAFirstResponder()
+        public void RefusedBeforeAnyCharacterAndForAFirstResponder()
         {
             using var stage = new Stage();
             var lines = stage.Run("player 1", "/dmv");
@@ -65,7 +66,7 @@ namespace Solvario.Tests
         }
 
         [Fact]
-        public void G2_RegistersTheCurrentVehicleAndRefusesATakenPlate()
+        public void RegistersTheCurrentVehicleAndRefusesATakenPlate()
         {
             using var stage = new Stage();
             stage.PlayAs(1, 1);
@@ -84,7 +85,7 @@ namespace Solvario.Tests
         }
 
         [Fact]
-        public void G2_RefusesNoVehicleABlacklistedClassAndOorIInThePlate()
+        public void RefusesNoVehicleABlacklistedClassAndOorIInThePlate()
         {
             using var stage = new Stage();
             stage.PlayAs(1, 1);
@@ -108,7 +109,7 @@ namespace Solvario.Tests
         }
 
         [Fact]
-        public void G3_RegistersAVehicleByHandAsStolen()
+        public void RegistersAVehicleByHandAsStolen()
         {
             using var stage = new Stage();
             stage.PlayAs(1, 1);
@@ -144,7 +145,7 @@ namespace Solvario.Tests
         }
 
         [Fact]
-        public void G4_EditsAVehicleAndRefusesATakenPlate()
+        public void EditsAVehicleAndRefusesATakenPlate()
         {
             using var stage = new Stage();
             stage.PlayAs(1, 1);
@@ -164,7 +165,7 @@ namespace Solvario.Tests
         }
 
         [Fact]
-        public void G5_DeletesAVehicle()
+        public void DeletesAVehicle()
         {
             using var stage = new Stage();
             stage.PlayAs(1, 1);
@@ -177,7 +178,7 @@ namespace Solvario.Tests
         }
 
         [Fact]
-        public void G6_CreatesADriversLicenseAndRaisesCharacterChanged()
+        public void CreatesADriversLicenseAndRaisesCharacterChanged()
         {
             using var stage = new Stage();
             stage.PlayAs(2, 4);
@@ -193,11 +194,11 @@ namespace Solvario.Tests
         }
 
         [Fact]
-        public void G6_AFailedCreationShowsTheErrorAndAddsNothing()
+        public void AFailedCreationShowsTheErrorAndAddsNothing()
         {
             using var stage = new Stage();
             stage.PlayAs(1, 1);
-            // The character is deleted (F5) while being played, so the API refuses the license.
+            // The character is deleted while being played, so the API refuses the license.
             stage.Run("nui framework deleteCharacter {\"charid\":\"1\"}");
             stage.WaitForBackend("DELETE /api/character/delete/1");
             int mark = stage.Host.LineCount;
@@ -208,7 +209,7 @@ namespace Solvario.Tests
         }
 
         [Fact]
-        public void G7_ChangesTheStateAndDatesOfTheEditedLicense()
+        public void ChangesTheStateAndDatesOfTheEditedLicense()
         {
             using var stage = new Stage();
             stage.PlayAs(1, 1);
@@ -227,7 +228,7 @@ namespace Solvario.Tests
         }
 
         [Fact]
-        public void G8_ClosesThePortal()
+        public void ClosesThePortal()
         {
             using var stage = new Stage();
             stage.PlayAs(1, 1);

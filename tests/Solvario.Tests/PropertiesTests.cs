@@ -10,7 +10,7 @@ using Xunit;
 namespace Solvario.Tests
 {
     /// <summary>
-    /// Properties (P1-P8) on the Host. Seed: address 1 holds Apartment 1A (Jane Doe's, ownership 1)
+    /// Properties on the Host. Seed: address 1 holds Apartment 1A (Jane Doe's, ownership 1)
     /// and Penthouse 1B (IPL); address 2 holds Garage 2A (200).
     /// </summary>
     public class PropertiesTests

@@ -10,7 +10,7 @@ using Xunit;
 namespace Solvario.Tests
 {
     /// <summary>
-    /// Show ID (client 010, server 011): /id, showing a license, a fake ID or a badge to another
+    /// Show ID (client and server): /id, showing a license, a fake ID or a badge to another
     /// player, the refusals, /viewlastid and hiding the card.
     /// </summary>
     public class ShowIdTests
