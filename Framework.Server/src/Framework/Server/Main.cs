@@ -186,11 +186,11 @@ namespace Solvario.Fivem.Framework.Server
 			if (source != null) return;
 			var newCash = await EconomyService.UpdateCharacterCash(characterId, modifier);
 
-			foreach (var _player in Players)
+			foreach (var player in Players)
 			{
 				try
 				{
-					int otherCharId = _player.State.Get("CharacterId") ?? 0;
+					int otherCharId = player.State.Get("CharacterId") ?? 0;
 					if (otherCharId == 0 || otherCharId != characterId) continue;
 				}
 				catch (System.Exception e)
@@ -200,7 +200,7 @@ namespace Solvario.Fivem.Framework.Server
 					Debug.WriteLine(e.StackTrace);
 					continue;
 				}
-				_player.TriggerEvent("PD:Client:ForceCashDisplayUpdate", newCash.GetValueOrDefault());
+				player.TriggerEvent("PD:Client:ForceCashDisplayUpdate", newCash.GetValueOrDefault());
 			}
 		}
 
@@ -275,7 +275,7 @@ namespace Solvario.Fivem.Framework.Server
 		}
 
 		[EventHandler("PD:Client:Framework:GetOwnershipById")]
-		internal async void OnGetOwnershiById([FromSource] Player player, string guid, List<object> args)
+		internal async void OnGetOwnershipById([FromSource] Player player, string guid, List<object> args)
 		{
 			var ownershipId = int.Parse(args[0].ToString());
 			var ownership = await PropertyService.GetPropertyOwnershipById(ownershipId);

@@ -29,23 +29,21 @@ namespace Solvario.Fivem.Framework.Server.Api
 		public static async Task<string> PerformAsync(string url, string method = "GET", string bodyData = "")
 		{
 			var fullUrl = (_baseUrl + url).Replace("#", "%23");
-			RequestResponse count = await _httpHelper.Request(fullUrl, method, bodyData, _headers);
+			RequestResponse response = await _httpHelper.Request(fullUrl, method, bodyData, _headers);
 
-			if ((int)count.status < 200 || (int)count.status >= 300)
+			if ((int)response.status < 200 || (int)response.status >= 300)
 			{
-				Debug.WriteLine($"Failed request {count.content}");
+				Debug.WriteLine($"Failed request {response.content}");
 				return null;
 			}
 
-			return count.content;
+			return response.content;
 		}
 
 		public static async Task<RequestResponse> PerformAsyncResponse(string url, string method = "GET", string bodyData = "")
 		{
 			var fullUrl = (_baseUrl + url).Replace("#", "%23");
-			RequestResponse result = await _httpHelper.Request(fullUrl, method, bodyData, _headers);
-
-			return result;
+			return await _httpHelper.Request(fullUrl, method, bodyData, _headers);
 		}
 	}
 }

@@ -20,8 +20,7 @@ namespace Solvario.Fivem.Framework.Server.Api
 
 				if (!string.IsNullOrWhiteSpace(response))
 				{
-					var result = Parse<List<Character>>(response);
-					return result ?? new List<Character>();
+					return Parse<List<Character>>(response) ?? new List<Character>();
 				}
 				return null;
 			}
@@ -39,8 +38,7 @@ namespace Solvario.Fivem.Framework.Server.Api
 
 				if (!string.IsNullOrWhiteSpace(response))
 				{
-					var result = Parse<Character>(response);
-					return result;
+					return Parse<Character>(response);
 				}
 				return null;
 			}
@@ -58,8 +56,7 @@ namespace Solvario.Fivem.Framework.Server.Api
 
 				if (!string.IsNullOrWhiteSpace(response))
 				{
-					var result = Parse<Character>(response);
-					return result;
+					return Parse<Character>(response);
 				}
 				return null;
 			}
@@ -83,8 +80,7 @@ namespace Solvario.Fivem.Framework.Server.Api
 
 				if (!string.IsNullOrWhiteSpace(response))
 				{
-					var result = Parse<CharacterLicense>(response);
-					return result;
+					return Parse<CharacterLicense>(response);
 				}
 				return null;
 			}
@@ -102,8 +98,7 @@ namespace Solvario.Fivem.Framework.Server.Api
 
 				if (!string.IsNullOrWhiteSpace(response))
 				{
-					var result = Parse<CharacterLicense>(response);
-					return result;
+					return Parse<CharacterLicense>(response);
 				}
 				return null;
 			}

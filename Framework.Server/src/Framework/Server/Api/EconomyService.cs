@@ -28,8 +28,7 @@ namespace Solvario.Fivem.Framework.Server.Api
                 // The id is appended as text, so the backend decides what an unknown or negative
                 // id returns.
                 string text = await ApiClient.PerformAsync("economy/getCharactersAccounts/" + characterId, "GET");
-                ICollection<BankAccount> result = Json.Parse<ICollection<BankAccount>>(text);
-                return result;
+                return Json.Parse<ICollection<BankAccount>>(text);
             }
             catch
             {
@@ -44,8 +43,7 @@ namespace Solvario.Fivem.Framework.Server.Api
             try
             {
                 string text = await ApiClient.PerformAsync("economy/account/create", "POST", json);
-                BankAccount result = Json.Parse<BankAccount>(text);
-                return result;
+                return Json.Parse<BankAccount>(text);
             }
             catch
             {
@@ -58,8 +56,7 @@ namespace Solvario.Fivem.Framework.Server.Api
             try
             {
                 string text = await ApiClient.PerformAsync($"economy/account/update/{accountId}", "PUT", json);
-                BankAccount result = Json.Parse<BankAccount>(text);
-                return result;
+                return Json.Parse<BankAccount>(text);
             }
             catch
             {
@@ -91,8 +88,7 @@ namespace Solvario.Fivem.Framework.Server.Api
             {
                 // The modifier and the reply are read and written with the invariant culture, so a
                 // decimal point stays a point whatever the server's culture.
-                double result = double.Parse(await ApiClient.PerformAsync($"economy/account/modifyBalance/{accountId}/{modifier.ToString(CultureInfo.InvariantCulture)}", "PUT"), CultureInfo.InvariantCulture);
-                return result;
+                return double.Parse(await ApiClient.PerformAsync($"economy/account/modifyBalance/{accountId}/{modifier.ToString(CultureInfo.InvariantCulture)}", "PUT"), CultureInfo.InvariantCulture);
             }
             catch
             {
@@ -108,8 +104,7 @@ namespace Solvario.Fivem.Framework.Server.Api
             try
             {
                 string text = await ApiClient.PerformAsync($"economy/cash/update/{characterId}/{modifier.ToString(CultureInfo.InvariantCulture)}", "PUT");
-                double value = double.Parse(text, CultureInfo.InvariantCulture);
-                return value;
+                return double.Parse(text, CultureInfo.InvariantCulture);
             }
             catch
             {

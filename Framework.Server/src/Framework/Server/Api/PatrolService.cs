@@ -36,14 +36,13 @@ namespace Solvario.Fivem.Framework.Server.Api
         }
 
         /// <summary>
-        /// The server state changes through a GET request, and the reply text is assigned but never
-        /// read.
+        /// The server state changes through a GET request, and the reply text is never read.
         /// </summary>
         public static async Task AddPatrolLogEvent(int userId, int characterId, string serviceName)
         {
             try
             {
-                string text = await ApiClient.PerformAsync($"cad/patrol/logs/addEvent/{userId}/{characterId}/{serviceName}", "GET");
+                await ApiClient.PerformAsync($"cad/patrol/logs/addEvent/{userId}/{characterId}/{serviceName}", "GET");
             }
             catch
             {

@@ -24,8 +24,7 @@ namespace Solvario.Fivem.Framework.Server.Api
             try
             {
                 string text = await ApiClient.PerformAsync($"property/ownerships/byAddress/{addressId}", "GET");
-                List<CharacterProperty> result = Json.Parse<List<CharacterProperty>>(text);
-                return result;
+                return Json.Parse<List<CharacterProperty>>(text);
             }
             catch
             {
@@ -38,8 +37,7 @@ namespace Solvario.Fivem.Framework.Server.Api
             try
             {
                 string text = await ApiClient.PerformAsync("property/getProperties", "GET");
-                ICollection<Property> result = Json.Parse<ICollection<Property>>(text);
-                return result;
+                return Json.Parse<ICollection<Property>>(text);
             }
             catch
             {
@@ -52,8 +50,7 @@ namespace Solvario.Fivem.Framework.Server.Api
             try
             {
                 string text = await ApiClient.PerformAsync("property/getAddresses", "GET");
-                ICollection<PropertyAddress> result = Json.Parse<ICollection<PropertyAddress>>(text);
-                return result;
+                return Json.Parse<ICollection<PropertyAddress>>(text);
             }
             catch
             {
@@ -66,8 +63,7 @@ namespace Solvario.Fivem.Framework.Server.Api
             try
             {
                 string text = await ApiClient.PerformAsync($"property/ownerships/ownedBy/{characterId}", "GET");
-                ICollection<CharacterProperty> result = Json.Parse<ICollection<CharacterProperty>>(text);
-                return result;
+                return Json.Parse<ICollection<CharacterProperty>>(text);
             }
             catch
             {
@@ -80,8 +76,7 @@ namespace Solvario.Fivem.Framework.Server.Api
             try
             {
                 string text = await ApiClient.PerformAsync($"property/ownerships/{ownershipId}", "GET");
-                CharacterProperty result = Json.Parse<CharacterProperty>(text);
-                return result;
+                return Json.Parse<CharacterProperty>(text);
             }
             catch
             {
@@ -102,8 +97,7 @@ namespace Solvario.Fivem.Framework.Server.Api
                 // calls parse the raw text whatever it is.
                 if (!string.IsNullOrWhiteSpace(text))
                 {
-                    CharacterProperty result = Json.Parse<CharacterProperty>(text);
-                    return result;
+                    return Json.Parse<CharacterProperty>(text);
                 }
                 return null;
             }

@@ -26,9 +26,7 @@ namespace Solvario.Fivem.Framework.Server.Api
                 string text = await ApiClient.PerformAsync("users/getWhitelistStateByIdentifier?steam=" + steam + "&discord=" + discord, "GET");
                 if (!string.IsNullOrWhiteSpace(text))
                 {
-                    User user = Json.Parse<User>(text);
-                    // The ?? null has no effect. A null parse result still returns null.
-                    return user ?? null;
+                    return Json.Parse<User>(text);
                 }
             }
             catch

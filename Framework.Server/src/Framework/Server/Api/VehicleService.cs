@@ -36,8 +36,7 @@ namespace Solvario.Fivem.Framework.Server.Api
                 string text = await ApiClient.PerformAsync("vehicle/register", "POST", json);
                 if (!string.IsNullOrWhiteSpace(text))
                 {
-                    Vehicle result = Json.Parse<Vehicle>(text);
-                    return result;
+                    return Json.Parse<Vehicle>(text);
                 }
             }
             catch
@@ -53,8 +52,7 @@ namespace Solvario.Fivem.Framework.Server.Api
                 string text = await ApiClient.PerformAsync($"vehicle/update/{vehicleId}", "PUT", json);
                 if (!string.IsNullOrWhiteSpace(text))
                 {
-                    Vehicle result = Json.Parse<Vehicle>(text);
-                    return result;
+                    return Json.Parse<Vehicle>(text);
                 }
             }
             catch
