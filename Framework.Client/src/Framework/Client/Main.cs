@@ -47,11 +47,11 @@ namespace Framework.Client
                 );
             RegisterNUICallback(
                 "getOwnershipsFor",
-                NUI_Get_Ownerships
+                NUICallback_GetOwnerships
                 );
             RegisterNUICallback(
                 "forceQuit",
-                NUI_Force_Quit
+                NUICallback_ForceQuit
                 );
 
             TriggerEvent(
@@ -277,8 +277,8 @@ namespace Framework.Client
         private CallbackDelegate NUICallback_PlayAsCharacter(IDictionary<string, object> data, CallbackDelegate result)
         {
             string jsonData = Utils.GetValue<string>(data, "json", "");
-            var propsIdData = Utils.GetValue<string>(data, "ownershipId", "");
-            int.TryParse(propsIdData, out int propsId);
+            var ownershipIdData = Utils.GetValue<string>(data, "ownershipId", "");
+            int.TryParse(ownershipIdData, out int ownershipId);
             var xPos = Utils.GetValue<string>(data, "xPos", "0.0");
             var yPos = Utils.GetValue<string>(data, "yPos", "0.0");
             var zPos = Utils.GetValue<string>(data, "zPos", "0.0");
@@ -341,13 +341,13 @@ namespace Framework.Client
                     _currentCharacter.LastName + " (" +
                     _currentCharacter.Department.ShortName + ")");
 
-                if (!string.IsNullOrWhiteSpace(propsIdData) && propsId != 0)
+                if (!string.IsNullOrWhiteSpace(ownershipIdData) && ownershipId != 0)
                 {
                     Action<string> callBack = (propertyJson) =>
                     {
                         TriggerEvent("PD:Client:Properties:EnterProperty", propertyJson);
                     };
-                    TriggerServerCallback("PD:Client:Framework:GetOwnershipById", callBack, propsId);
+                    TriggerServerCallback("PD:Client:Framework:GetOwnershipById", callBack, ownershipId);
                 } else if (!string.IsNullOrWhiteSpace(xPos) && !string.IsNullOrWhiteSpace(yPos) && !string.IsNullOrWhiteSpace(zPos))
                 {
                     Vector3 pos = new Vector3(xPosFloat, yPosFloat, zPosFloat);
@@ -411,7 +411,7 @@ namespace Framework.Client
                     }
                 };
 
-                DateTime enDate = DateTime.ParseExact(dob, "MM/dd/yyyy",
+                DateTime dateOfBirth = DateTime.ParseExact(dob, "MM/dd/yyyy",
                 System.Globalization.CultureInfo.InvariantCulture);
 
                 TriggerServerCallback(
@@ -421,7 +421,7 @@ namespace Framework.Client
                     {
                         UserId = _currentUser.UserId,
                         DepartmentId = deptId,
-                        DateOfBirth = enDate.ToString("yyyy-MM-dd"),
+                        DateOfBirth = dateOfBirth.ToString("yyyy-MM-dd"),
                         FirstName = first_name,
                         LastName = last_name,
                         Gender = gender,
@@ -510,7 +510,7 @@ namespace Framework.Client
             {
                 TriggerServerEvent("PD:Client:Framework:DeleteCharacter", characterId);
                 var character_to_remove = _currentUser.Characters.FirstOrDefault(c => c.CharacterId == characterId);
-                bool removed = _currentUser.Characters.Remove(character_to_remove);
+                _currentUser.Characters.Remove(character_to_remove);
                 OpenNUI();
                 API.SendNuiMessage(Json.Stringify(new
                 {
@@ -530,7 +530,7 @@ namespace Framework.Client
             return result;
         }
 
-        private CallbackDelegate NUI_Get_Ownerships(IDictionary<string, object> data, CallbackDelegate result)
+        private CallbackDelegate NUICallback_GetOwnerships(IDictionary<string, object> data, CallbackDelegate result)
         {
             string characterId = Utils.GetValue<string>(data, "charid", "");
 
@@ -582,7 +582,7 @@ namespace Framework.Client
             return result;
         }
 
-        private CallbackDelegate NUI_Force_Quit(IDictionary<string, object> data, CallbackDelegate result)
+        private CallbackDelegate NUICallback_ForceQuit(IDictionary<string, object> data, CallbackDelegate result)
         {
             API.ForceSocialClubUpdate();
             result("ok");
@@ -603,9 +603,9 @@ namespace Framework.Client
             };
         }
 
-        private void SaveSettings(string IsCloudSpawningEnabled)
+        private void SaveSettings(string isCloudSpawningEnabled)
         {
-            API.SetResourceKvp("FrameworkCoreIsCloudSpawningEnabled", IsCloudSpawningEnabled);
+            API.SetResourceKvp("FrameworkCoreIsCloudSpawningEnabled", isCloudSpawningEnabled);
         }
         
         internal Character GetCharacter()
@@ -625,8 +625,7 @@ namespace Framework.Client
             {
                 try
                 {
-                    User user = Json.Parse<User>(userJson);
-                    _currentUser = user;
+                    _currentUser = Json.Parse<User>(userJson);
                     _currentSettings = LoadSettings();
                     TriggerEvent(
                         "PD:Framework:UserChanged",
@@ -701,7 +700,7 @@ namespace Framework.Client
             EventHandlers["__cfx_nui:" + msg] +=
                 new Action<ExpandoObject, CallbackDelegate>((body, resultCallback) =>
             {
-                CallbackDelegate _ = callback((IDictionary<string, object>)body, resultCallback);
+                callback(body, resultCallback);
             });
         }
         #endregion

@@ -89,7 +89,7 @@ namespace Solvario.Fivem.Framework.Government.Client
         internal void CommandOpen()
         {
             // Department type 4 is Civilian
-            if (_currentCharacter == null || _currentCharacter.Department.Type != 4)
+            if (_currentCharacter == null || _currentCharacter.Department.Type != Events.DepartmentType.Civilian)
             {
                 TriggerEvent("PD:Client:Framework:sendFrameworkMessageTemplate", 3, $"You must be playing as a Civilian character through the Framework to access the Government Portal");
                 return;
@@ -131,7 +131,7 @@ namespace Solvario.Fivem.Framework.Government.Client
             // The delegate a handler returns is thrown away; only calling result answers the page.
             EventHandlers[$"__cfx_nui:{msg}"] += new Action<ExpandoObject, CallbackDelegate>((body, resultCallback) =>
             {
-                var test = callback.Invoke(body, resultCallback);
+                callback.Invoke(body, resultCallback);
             });
         }
 
@@ -357,8 +357,7 @@ namespace Solvario.Fivem.Framework.Government.Client
                 // inside the callback.
                 var currentVehicle = _currentCharacter.Vehicles.FirstOrDefault(v => v.VehicleId == id);
                 var vehicleIndex = _currentCharacter.Vehicles.IndexOf(currentVehicle);
-                currentVehicle = responseVehicle;
-                _currentCharacter.Vehicles[vehicleIndex] = currentVehicle;
+                _currentCharacter.Vehicles[vehicleIndex] = responseVehicle;
 
                 OpenNUI();
             };
@@ -442,9 +441,8 @@ namespace Solvario.Fivem.Framework.Government.Client
                 // With no license of that id in the local list the index is -1 and the assignment
                 // throws.
                 var currentLicense = _currentCharacter.Licenses.FirstOrDefault(c => c.LicenseId == id);
-                var vehicleIndex = _currentCharacter.Licenses.IndexOf(currentLicense);
-                currentLicense = Json.Parse<CharacterLicense>(json);
-                _currentCharacter.Licenses[vehicleIndex] = currentLicense;
+                var licenseIndex = _currentCharacter.Licenses.IndexOf(currentLicense);
+                _currentCharacter.Licenses[licenseIndex] = Json.Parse<CharacterLicense>(json);
 
                 // Sends the character to every listener, including this script's own handler,
                 // which parses it again.
