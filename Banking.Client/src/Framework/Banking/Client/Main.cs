@@ -86,11 +86,10 @@ namespace Framework.Banking.Client
                                   .FirstOrDefault();
             _isNearAtm = nearestAtm != null;
 
-            var closestBank = Config.BANK_LOCATIONS
+            _closestBank = Config.BANK_LOCATIONS
                 .Where(b => DistanceTo(b.BankPosition, pos) <= 1.0f)
                 .OrderBy(b => DistanceTo(b.BankPosition, pos))
                 .FirstOrDefault();
-            _closestBank = closestBank;
             
             await Delay(1700);
         }
@@ -390,7 +389,7 @@ namespace Framework.Banking.Client
                     b.BankPosition.Y == closestLocation.BankPosition.Y &&
                     b.BankPosition.Z == closestLocation.BankPosition.Z);
 
-            var _data = new
+            var accountData = new
             {
                 characterId = _currentCharacter.CharacterId,
                 bankAccountName = name,
@@ -399,7 +398,7 @@ namespace Framework.Banking.Client
             };
 
             TriggerServerCallback("PD:Server:CB:CreateBankAccount", response, 
-                Solvario.Fivem.Common.Json.Stringify(_data));
+                Solvario.Fivem.Common.Json.Stringify(accountData));
             result("ok");
             return result;
         }
@@ -443,12 +442,12 @@ namespace Framework.Banking.Client
             {
                 try
                 {
-                    BankAccount oldAccount = Solvario.Fivem.Common.Json.Parse<BankAccount>(accountJson);
+                    BankAccount updatedAccount = Solvario.Fivem.Common.Json.Parse<BankAccount>(accountJson);
                     BankAccount account = _bankAccounts.SingleOrDefault(b => b.BankAccountId == accountId);
 
                     // Replace the account in the local list.
                     _bankAccounts.Remove(account);
-                    _bankAccounts.Add(oldAccount);
+                    _bankAccounts.Add(updatedAccount);
 
                     OpenNUI();
                 }
@@ -462,12 +461,12 @@ namespace Framework.Banking.Client
                 }
             });
 
-            var data_out = new
+            var updateData = new
             {
                 amount = name
             };
             TriggerServerCallback("PD:Server:CB:UpdateBankAccount", response, accountId, 
-                Solvario.Fivem.Common.Json.Stringify(data_out));
+                Solvario.Fivem.Common.Json.Stringify(updateData));
             result("ok");
             return result;
         }
@@ -536,10 +535,10 @@ namespace Framework.Banking.Client
             string amount = Solvario.Fivem.Common.Utils.GetValue<string>(data, "amount", "");
 
             int.TryParse(id, out int accountId);
-            double.TryParse(amount, out double _amount);
+            double.TryParse(amount, out double parsedAmount);
 
             // Perform type and data checks on the request
-            if (string.IsNullOrWhiteSpace(id) || string.IsNullOrWhiteSpace(amount) || accountId == 0 || _amount <= 0)
+            if (string.IsNullOrWhiteSpace(id) || string.IsNullOrWhiteSpace(amount) || accountId == 0 || parsedAmount <= 0)
             {
                 API.SendNuiMessage(Solvario.Fivem.Common.Json.Stringify(new
                 {
@@ -554,7 +553,7 @@ namespace Framework.Banking.Client
             BankAccount account = _bankAccounts.SingleOrDefault(b => b.BankAccountId == accountId);
 
             // Check the amount requested to withdraw is not more than what is available, this currently disallows overdraft.
-            if (_amount > account.Balance)
+            if (parsedAmount > account.Balance)
             {
                 API.SendNuiMessage(Solvario.Fivem.Common.Json.Stringify(new
                 {
@@ -575,7 +574,7 @@ namespace Framework.Banking.Client
 
                 try
                 {
-                    ModifyCharacterCash(_amount);
+                    ModifyCharacterCash(parsedAmount);
                     OpenNUI();
                 }
                 catch
@@ -588,7 +587,7 @@ namespace Framework.Banking.Client
                 }
             });
 
-            TriggerServerCallback("PD:CB:Server:ModifyBankAccountBalance", response, accountId, -_amount);
+            TriggerServerCallback("PD:CB:Server:ModifyBankAccountBalance", response, accountId, -parsedAmount);
             result("ok");
             return result;
         }
@@ -602,10 +601,10 @@ namespace Framework.Banking.Client
             string amount = Solvario.Fivem.Common.Utils.GetValue<string>(data, "amount", "");
 
             int.TryParse(id, out int accountId);
-            double.TryParse(amount, out double _amount);
+            double.TryParse(amount, out double parsedAmount);
 
             // Perform type and data checks on the request
-            if (string.IsNullOrWhiteSpace(id) || string.IsNullOrWhiteSpace(amount) || accountId == 0 || _amount <= 0)
+            if (string.IsNullOrWhiteSpace(id) || string.IsNullOrWhiteSpace(amount) || accountId == 0 || parsedAmount <= 0)
             {
                 API.SendNuiMessage(Solvario.Fivem.Common.Json.Stringify(new
                 {
@@ -620,7 +619,7 @@ namespace Framework.Banking.Client
             BankAccount account = _bankAccounts.SingleOrDefault(b => b.BankAccountId == accountId);
 
             // This current local cached character data may be out of sync to what is on the database, check the client has the funds locally.
-            if (_amount > _currentCharacter.CashOnHand)
+            if (parsedAmount > _currentCharacter.CashOnHand)
             {
                 API.SendNuiMessage(Solvario.Fivem.Common.Json.Stringify(new
                 {
@@ -641,7 +640,7 @@ namespace Framework.Banking.Client
 
                 try
                 {
-                    ModifyCharacterCash(-_amount);
+                    ModifyCharacterCash(-parsedAmount);
                     OpenNUI();
                 }
                 catch
@@ -654,7 +653,7 @@ namespace Framework.Banking.Client
                 }
             });
 
-            TriggerServerCallback("PD:CB:Server:ModifyBankAccountBalance", response, accountId, _amount);
+            TriggerServerCallback("PD:CB:Server:ModifyBankAccountBalance", response, accountId, parsedAmount);
             result("ok");
             return result;
         }
@@ -720,17 +719,17 @@ namespace Framework.Banking.Client
             foreach (var bank in banks)
             {
                 // Set the colour of the blip and the name of it for the two bank types
-                int colour = 0;
-                string Name = "UNK";
+                BlipColor colour = BlipColor.White;
+                string name = "UNK";
                 switch (bank.Key)
                 {
                     case "FLEECA":
-                        colour = (int)BlipColor.Green;
-                        Name = "Fleeca Bank Teller";
+                        colour = BlipColor.Green;
+                        name = "Fleeca Bank Teller";
                         break;
                     case "MAZE":
-                        colour = (int)BlipColor.Red;
-                        Name = "Maze Bank Teller";
+                        colour = BlipColor.Red;
+                        name = "Maze Bank Teller";
                         break;
                 }
 
@@ -740,10 +739,10 @@ namespace Framework.Banking.Client
                     var blip = new Blip(World.CreateBlip(location.BankPosition).Handle)
                     {
                         Sprite = (BlipSprite)434,
-                        Color = (BlipColor)colour,
+                        Color = colour,
                         Scale = 1f,
                         IsShortRange = true,
-                        Name = Name
+                        Name = name
                     };
                     _bankBlips.Add(blip);
 
@@ -760,7 +759,7 @@ namespace Framework.Banking.Client
             API.RegisterNuiCallbackType(msg);
             EventHandlers[$"__cfx_nui:{msg}"] += new Action<ExpandoObject, CallbackDelegate>((body, resultCallback) =>
             {
-                var cb = callback.Invoke(body, resultCallback);
+                callback.Invoke(body, resultCallback);
             });
         }
     }

@@ -19,9 +19,9 @@ namespace Framework.Banking.Server
         {
             try
             {
-                var reciepit = int.Parse(args[0]);
+                var recipientId = int.Parse(args[0]);
                 var amount = double.Parse(args[1]);
-                GiveCash(player, reciepit, amount);
+                GiveCash(player, recipientId, amount);
             }
             catch
             {
@@ -34,9 +34,9 @@ namespace Framework.Banking.Server
         {
             try
             {
-                var reciepitent = int.Parse(args[0]);
+                var recipientId = int.Parse(args[0]);
                 var amount = double.Parse(args[1]);
-                GiveCash(player, reciepitent, amount);
+                GiveCash(player, recipientId, amount);
             }
             catch
             {
