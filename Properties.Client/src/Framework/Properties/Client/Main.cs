@@ -234,13 +234,13 @@ namespace Solvario.Fivem.Framework.Properties.Client
             {
                 try
                 {
-                    var ply = plyr.Character; //rather than plyr.Character.Handle each time, doing it once per play
-                    int otherPedHandle = ply.Handle;
+                    var otherPed = plyr.Character; //rather than plyr.Character.Handle each time, doing it once per play
+                    int otherPedHandle = otherPed.Handle;
                     var serverId = plyr.ServerId;
 
                     // The local player is skipped by server id, so it is never concealed from
                     // itself.
-                    if (plyr == null || serverId == ClientPlayer.ServerId || ply == null)
+                    if (plyr == null || serverId == ClientPlayer.ServerId || otherPed == null)
                     {
                         continue;
                     }
@@ -286,18 +286,18 @@ namespace Solvario.Fivem.Framework.Properties.Client
                     }
 
 
-                    int otherPlayerhandle = plyr.Handle;
-                    bool isPlyConcealed = NetworkIsPlayerConcealed(otherPlayerhandle);
+                    int otherPlayerHandle = plyr.Handle;
+                    bool isPlyConcealed = NetworkIsPlayerConcealed(otherPlayerHandle);
 
                     // The concealment state is read first, so the native is called only when the
                     // state actually changes, not every second for every player.
                     if (!shouldShow && !isPlyConcealed)
                     {
-                        NetworkConcealPlayer(otherPlayerhandle, true, true);
+                        NetworkConcealPlayer(otherPlayerHandle, true, true);
                     }
                     else if (shouldShow && isPlyConcealed)
                     {
-                        NetworkConcealPlayer(otherPlayerhandle, false, false);
+                        NetworkConcealPlayer(otherPlayerHandle, false, false);
                     }
                 }
                 catch { }
@@ -338,7 +338,7 @@ namespace Solvario.Fivem.Framework.Properties.Client
         }
 
         [EventHandler("PD:Client:Properties:InviteAccepted")]
-        internal void OnInvitedAccepted(int plyrServerId)
+        internal void OnInviteAccepted(int plyrServerId)
         {
             // The list is kept free of duplicates; it is cleared on every real enter, exit or
             // reset.
@@ -734,13 +734,13 @@ namespace Solvario.Fivem.Framework.Properties.Client
                 DecorSetBool(ClientPed.Handle, PREVIEW_MODE_DECOR, false);
 
                 // remove the ipl
-                var charProperty = _currentCharacterProperty?.Property;
-                bool hasIpl = charProperty?.PropertyHasIPL ?? false;
+                var property = _currentCharacterProperty?.Property;
+                bool hasIpl = property?.PropertyHasIPL ?? false;
 
                 if (hasIpl)
                 {
-                    var iplName = charProperty.PropertyIPL;
-                    var coords = new Vector3(charProperty.Coordinate.X, charProperty.Coordinate.Y, charProperty.Coordinate.Z);
+                    var iplName = property.PropertyIPL;
+                    var coords = new Vector3(property.Coordinate.X, property.Coordinate.Y, property.Coordinate.Z);
 
                     if (!string.IsNullOrEmpty(iplName))
                     {
@@ -766,12 +766,12 @@ namespace Solvario.Fivem.Framework.Properties.Client
                 {
                     // Real exits put the ped at the street address of the property, not at the
                     // interior entry point.
-                    var pedInAddress = _addresses?.FirstOrDefault(a => a.AddressId == charProperty.AddressId && a.Coordinate != null);
-                    if (pedInAddress?.Coordinate != null)
+                    var exitAddress = _addresses?.FirstOrDefault(a => a.AddressId == property.AddressId && a.Coordinate != null);
+                    if (exitAddress?.Coordinate != null)
                     {
-                        var exitPos = new Vector3(pedInAddress.Coordinate.X, pedInAddress.Coordinate.Y, pedInAddress.Coordinate.Z);
+                        var exitPos = new Vector3(exitAddress.Coordinate.X, exitAddress.Coordinate.Y, exitAddress.Coordinate.Z);
                         ped.Position = exitPos;
-                        ped.Heading = pedInAddress.Coordinate.Heading;
+                        ped.Heading = exitAddress.Coordinate.Heading;
                     }
                     else
                     {

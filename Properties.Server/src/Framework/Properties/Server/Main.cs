@@ -21,7 +21,7 @@ namespace Solvario.Fivem.Framework.Properties.Server
         internal Dictionary<int, CharacterProperty> _activePropertyInstances = new Dictionary<int, CharacterProperty>();
 
         [EventHandler("playerDropped")]
-        internal void OnPlayerDropped([FromSource] Player plyr, string r)
+        internal void OnPlayerDropped([FromSource] Player plyr, string reason)
         {
             var playerSid = int.Parse(plyr.Handle);
             if (_activePropertyInstances.ContainsKey(playerSid))
@@ -80,7 +80,7 @@ namespace Solvario.Fivem.Framework.Properties.Server
         }
 
         [EventHandler("PD:Server:Properties:RequestEntry")]
-        internal void onRequestEntry([FromSource] Player visitor, int targetCharacterId)
+        internal void OnRequestEntry([FromSource] Player visitor, int targetCharacterId)
         {
             var visitorServerId = int.Parse(visitor.Handle);
             var ownerProperty = _activePropertyInstances.FirstOrDefault(kvp => kvp.Value.CharacterId == targetCharacterId);
@@ -110,7 +110,7 @@ namespace Solvario.Fivem.Framework.Properties.Server
         }
 
         [EventHandler("PD:Server:Properties:RespondToKnock")]
-        internal void OnresponseToKnock([FromSource] Player owner, int visitorServerId, bool accepted)
+        internal void OnRespondToKnock([FromSource] Player owner, int visitorServerId, bool accepted)
         {
             // The person thats issuing the respond should be owner
             // Lets go grab the visitor they're responding too
@@ -158,7 +158,7 @@ namespace Solvario.Fivem.Framework.Properties.Server
                     return;
                 }
                 
-                var ownerName = $"{toEnter?.Character?.FirstName} {toEnter?.Character?.LastName}";
+                var ownerName = $"{toEnter.Character.FirstName} {toEnter.Character.LastName}";
                 if (accepted)
                 {
                     visitor.TriggerEvent(

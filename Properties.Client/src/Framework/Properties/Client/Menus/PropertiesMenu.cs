@@ -224,14 +224,14 @@ namespace Solvario.Fivem.Framework.Properties.Client.Menus
             };
         }
 
-        public static Menu CreateBuyPropertiesMenu(List<Property> availablePropertis, Character character, Main mainScript)
+        public static Menu CreateBuyPropertiesMenu(List<Property> availableProperties, Character character, Main mainScript)
         {
-            if (availablePropertis == null || character == null) return null;
+            if (availableProperties == null || character == null) return null;
 
             // available properties menu
             var availableMenu = new Menu("Available Properties", "~b~Properties for Sale~s~");
 
-            foreach (var property in availablePropertis.Where(p => p != null))  // skip null properties
+            foreach (var property in availableProperties.Where(p => p != null))  // skip null properties
             {
                 string name = property.PropertyName ?? "Unknown";
                 string itemDescription = property.PropertyType.PropertyTypeName ?? "Unknown";
