@@ -238,7 +238,7 @@ namespace Solvario.Fivem.ShowId.Client
 			}
 			// Department type 4 is treated as having no badge, the same rule used when _badge is
 			// set.
-			if(_character.Department.Type == 4)
+			if(_character.Department.Type == Events.DepartmentType.Civilian)
 			{
 				Screen.ShowNotification("~r~You do not have a Badge.", true);
 				return;
@@ -271,7 +271,7 @@ namespace Solvario.Fivem.ShowId.Client
 			if(player == null || license == null || !Entity.Exists(player.Character))
 				return;
 
-			if(license == null || !Entity.Exists(ClientPed))
+			if(!Entity.Exists(ClientPed))
 				return;
 
 			// The tick is hooked before the headshot await so that the hide key works while the
@@ -304,7 +304,7 @@ namespace Solvario.Fivem.ShowId.Client
 			if(player == null || badge == null || !Entity.Exists(player.Character))
 				return;
 
-			if(badge == null || !Entity.Exists(ClientPed))
+			if(!Entity.Exists(ClientPed))
 				return;
 
 			Tick -= DisplayIdTick;
@@ -350,7 +350,7 @@ namespace Solvario.Fivem.ShowId.Client
 
 			// Reads Department without a null check, so a character with no department throws
 			// here.
-			_badge = _character.Department.Type == 4 ? null : new Badge(_character, _user, ClientPlayer.ServerId);
+			_badge = _character.Department.Type == Events.DepartmentType.Civilian ? null : new Badge(_character, _user, ClientPlayer.ServerId);
 		}
 
 		/// <summary>
@@ -382,24 +382,22 @@ namespace Solvario.Fivem.ShowId.Client
 			// Waits at most 10 × 200 ms, about 2 s. After that the txd string is returned whether
 			// or not it is ready.
 			var timeout = 10;
-			var headShot = API.RegisterPedheadshot(ped.Handle);
-			while(timeout > 0 && (!API.IsPedheadshotReady(headShot) || !API.IsPedheadshotValid(headShot)))
+			var headshot = API.RegisterPedheadshot(ped.Handle);
+			while(timeout > 0 && (!API.IsPedheadshotReady(headshot) || !API.IsPedheadshotValid(headshot)))
 			{
 				timeout--;
 				await Delay(200);
 			}
-			var headShotDic = API.GetPedheadshotTxdString(headShot);
+			var headshotDict = API.GetPedheadshotTxdString(headshot);
 			// The page loads the texture by this name, so the headshot stays registered while
 			// its card shows: it is released when the card hides or a newer card replaces it.
 			if(_headshot.HasValue) API.UnregisterPedheadshot(_headshot.Value);
-			_headshot = headShot;
-			return headShotDic;
+			_headshot = headshot;
+			return headshotDict;
 		}
 
 		internal LicenseExtras GetLicenseExtras(LicenseType licenseType)
 		{
-			var extras = new LicenseExtras();
-
 			// Only CDL gets a class. All other types get empty extras, so their Class and
 			// Endorsements are whatever LicenseExtras defaults to.
 			if(licenseType == LicenseType.CDL) return new LicenseExtras
@@ -407,7 +405,7 @@ namespace Solvario.Fivem.ShowId.Client
 				Class = "A M1"
 			};
 
-			return extras;
+			return new LicenseExtras();
 		}
 	}
 }

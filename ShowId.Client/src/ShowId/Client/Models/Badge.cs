@@ -16,12 +16,12 @@ namespace Solvario.Fivem.ShowId.Client.Models
 		public int? WebsiteId { get; set; }
 		public string UnitNumber { get; set; }
 		public string Rank { get; set; }
-		public Badge(Character character, User user, int number)
+		public Badge(Character character, User user, int phoneNumber)
 		{
 			FirstName = character.FirstName;
 			LastName = character.LastName;
 			DepartmentId = character.DepartmentId;
-			PhoneNumber = $"{number}";
+			PhoneNumber = $"{phoneNumber}";
 			WebsiteId = user.WebsiteId;
 			// First throws if the user has no entry for the character's department. Unit and rank
 			// both come from that same entry.
