@@ -7,7 +7,7 @@ using Xunit;
 namespace Solvario.Tests
 {
     /// <summary>
-    /// The shared rules that the jobs rest on and that need no host.
+    /// The shared rules that the resources rest on and that need no host.
     /// </summary>
     public class SharedRulesTests
     {

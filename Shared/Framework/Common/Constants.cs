@@ -56,7 +56,7 @@ namespace Solvario.Fivem.Framework.Common
 
         // these are the event names sent by the client
         // CB = Client Back
-        public const string NUI_CALLBACL_CORE_CHARACTER_DELETED = "deleteCharacter";
+        public const string NUI_CALLBACK_CORE_CHARACTER_DELETED = "deleteCharacter";
 
         public const string NUI_CALLBACK_CORE_CHARACTER_CREATED = "createNewCharacter";
         public const string NUI_CALLBACK_CORE_CHARACTER_EDITED = "editExistingChar";
