@@ -682,7 +682,7 @@ namespace Framework.Client
             {
                 API.RequestCollisionAtCoord(position.X, position.Y, position.Z);
                 API.RequestAdditionalCollisionAtCoord(position.X, position.Y, position.Z);
-                ped.Position = new Vector3(position.X, position.Y, position.Z);
+                ped.Position = position;
                 ped.IsPositionFrozen = true;
                 while (!API.HasCollisionLoadedAroundEntity(ped.Handle))
                 {

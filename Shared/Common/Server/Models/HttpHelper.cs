@@ -49,9 +49,7 @@ namespace Solvario.Fivem.Common.Server.Models
         /// <returns>Status code</returns>
         internal static HttpStatusCode ParseStatusInternal(int status)
         {
-            // Enum.ToObject accepts any int, so a status code with no named member still converts
-            // and keeps its number.
-            return (HttpStatusCode)System.Enum.ToObject(typeof(HttpStatusCode), status);
+            return (HttpStatusCode)status;
         }
 
         /// <summary>
