@@ -35,7 +35,7 @@ namespace Solvario.Fivem.Framework.Common
 
         public const string EXTERNAL_ENABLE_TRANSACTION_UI = "PD:Client:Economy:LoadTransactionUIFromExternalScript";
 
-        public const string TOGGLE_ATM_BLIPS = "PD:Client:Economy:toggleBlips";
+        public const string TOGGLE_BANK_BLIPS = "PD:Client:Economy:toggleBlips";
 
         public const string SALARY_KVP = "frameworksalary_"; // Used to store unpaid salary offline
     }

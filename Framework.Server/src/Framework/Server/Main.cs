@@ -33,7 +33,7 @@ namespace Solvario.Fivem.Framework.Server
 		{
 			var steamId = GetSteamId(player);
 			var discordId = GetDiscordId(player);
-			var user = await GetUserFromLicense(steamId, discordId);
+			var user = await GetUserByIdentifiers(steamId, discordId);
 
 			if (user != null)
 			{
@@ -298,7 +298,7 @@ namespace Solvario.Fivem.Framework.Server
 		/// </summary>
 		internal static async Task<List<Character>> GetOwnCharacters(Player player)
 		{
-			var user = await GetUserFromLicense(GetSteamId(player), GetDiscordId(player));
+			var user = await GetUserByIdentifiers(GetSteamId(player), GetDiscordId(player));
 			return (user == null ? null : await GetCharactersForUserAsync(user.UserId)) ?? new List<Character>();
 		}
 

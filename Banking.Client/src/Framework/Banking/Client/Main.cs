@@ -177,7 +177,7 @@ namespace Framework.Banking.Client
         }
 
         [EventHandler("PD:Client:Economy:toggleBlips")]
-        internal void ToggleAtmBlips(bool blipsEnabled)
+        internal void ToggleBankBlips(bool blipsEnabled)
         {
             _blipsEnabled = blipsEnabled;
         }

@@ -19,7 +19,7 @@ namespace Solvario.Fivem.Framework.Server.Api
         /// Both identifiers are concatenated into the query unescaped, so a value containing
         /// '&amp;' or '#' changes the query.
         /// </summary>
-        public static async Task<User> GetUserFromLicense(string steam, string discord)
+        public static async Task<User> GetUserByIdentifiers(string steam, string discord)
         {
             try
             {
